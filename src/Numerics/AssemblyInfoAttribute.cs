@@ -1,0 +1,12 @@
+#pragma warning disable 1591
+namespace Numerics {
+    using System;
+
+    internal class AssemblyInfoAttribute : Attribute {
+
+        public AssemblyInfoAttribute(string str) {   
+        
+        }
+    } 
+}
+#pragma warning restore 1591
