@@ -1,4 +1,3 @@
-using Fenvitro.Briverel.Audio.Formats;
 using Fenvitro.Briverel.Misc;
 using Fenvitro.Briverel.Models;
 using Fenvitro.Briverel.StreamService;

@@ -10,7 +10,6 @@ using System.Resources;
 using Fenvitro.Briverel.Properties;
 using System.Numerics;
 using System.ComponentModel;
-using Fenvitro.Briverel.Classes;
 using System.Windows.Threading;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;

@@ -5,8 +5,6 @@ using System.Windows;
 using Microsoft.Win32;
 using Forms = System.Windows.Forms;
 using Fenvitro.Briverel;
-using Fenvitro.Briverel.ViewModels;
-using Fenvitro.MVVM;
 using Fenvitro.Briverel.Properties;
 
 namespace Numerics

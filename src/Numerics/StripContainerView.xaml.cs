@@ -1,5 +1,4 @@
 using Fenvitro.Briverel.Models;
-using Fenvitro.Briverel.Utils;
 using System;
 using System.Collections.ObjectModel;
 using System.Drawing.Imaging;

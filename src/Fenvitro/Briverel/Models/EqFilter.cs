@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 
-using Fenvitro.Briverel.Audio.Formats;
 using Fenvitro.Briverel.StreamService;
 using Fenvitro.Briverel.Misc;
 using System.Collections.ObjectModel;
