@@ -433,35 +433,38 @@ namespace Fenvitro.Briverel.Models
         /// </summary>
         private void designSections(BiquadFilter[] s, int fs)
         {
+            // A corner at or above Nyquist, or a Q of 0 or less, would give an unstable section.
+            double f = Math.Max(1, Math.Min(_frequency, 0.49 * fs));
+            double q = Math.Max(_q, 0.01);
             switch (_type)
             {
-                case Type.PeakingEq: s[0].SetPeakingEq(_frequency, _peak, _q, fs); return;
-                case Type.LowShelf: s[0].SetLowShelf(_frequency, _peak, _q, fs); return;
-                case Type.HighShelf: s[0].SetHighShelf(_frequency, _peak, _q, fs); return;
+                case Type.PeakingEq: s[0].SetPeakingEq(f, _peak, q, fs); return;
+                case Type.LowShelf: s[0].SetLowShelf(f, _peak, q, fs); return;
+                case Type.HighShelf: s[0].SetHighShelf(f, _peak, q, fs); return;
                 // SetBandPass / SetBandStop compute the second-order low-pass / high-pass of Q q.
-                case Type.LowPass: s[0].SetBandPass(_frequency, _q, fs); return;
-                case Type.HighPass: s[0].SetBandStop(_frequency, _q, fs); return;
-                case Type.AllPass: s[0].SetAllPass(_frequency, _q, fs); return;
-                case Type.FirstOrderAllPass: s[0].SetFirstOrderAllPass(_frequency, fs); return;
+                case Type.LowPass: s[0].SetBandPass(f, q, fs); return;
+                case Type.HighPass: s[0].SetBandStop(f, q, fs); return;
+                case Type.AllPass: s[0].SetAllPass(f, q, fs); return;
+                case Type.FirstOrderAllPass: s[0].SetFirstOrderAllPass(f, fs); return;
             }
 
             // Butterworth cascade: SetNarrowBandPass / SetNarrowBandStop design the low-pass /
             // high-pass stage of the given order with its pole pair's Q, and an odd order adds
             // the one-pole section.
             int order = butterworthOrder(_type);
-            bool highPass = (_type >= Type.ButterworthHighPass6 && _type <= Type.ButterworthHighPass48) || _type >= Type.LinkwitzRileyHighPass12;
+            bool highPass = (_type >= Type.ButterworthHighPass6 && _type <= Type.ButterworthHighPass48) || (_type >= Type.LinkwitzRileyHighPass12 && _type <= Type.LinkwitzRileyHighPass48);
             int k = 0;
             for (int pass = 0; pass < passCount; pass++)
             {
                 for (int stage = 0; stage < order / 2; stage++)
                 {
-                    if (highPass) s[k++].SetNarrowBandStop(_frequency, order, stage, fs);
-                    else s[k++].SetNarrowBandPass(_frequency, order, stage, fs);
+                    if (highPass) s[k++].SetNarrowBandStop(f, order, stage, fs);
+                    else s[k++].SetNarrowBandPass(f, order, stage, fs);
                 }
                 if (order % 2 == 1)
                 {
-                    if (highPass) s[k++].SetOnePoleHighPass(_frequency, fs);
-                    else s[k++].SetOnePoleLowPass(_frequency, fs);
+                    if (highPass) s[k++].SetOnePoleHighPass(f, fs);
+                    else s[k++].SetOnePoleLowPass(f, fs);
                 }
             }
         }
