@@ -285,22 +285,22 @@ namespace Numerics
                 result[i] = ComplexSingle.Multiply(left[i], right[i]);
             }
         }
-        public static void Add(ComplexDouble[] target, ComplexDouble[] right)
+        public static void Divide(ComplexDouble[] target, ComplexDouble[] right)
         {
-            Add(target, right, target);
+            Divide(target, right, target);
         }
-        public static void Add(ComplexDouble[] left, ComplexDouble[] right, ComplexDouble[] result)
+        public static void Divide(ComplexDouble[] left, ComplexDouble[] right, ComplexDouble[] result)
         {
             for (int length = left.Length, i = 0; i < length; i++)
             {
                 result[i] = ComplexDouble.Divide(left[i], right[i]);
             }
         }
-        public static void Add(ComplexSingle[] target, ComplexSingle[] right)
+        public static void Divide(ComplexSingle[] target, ComplexSingle[] right)
         {
-            Add(target, right, target);
+            Divide(target, right, target);
         }
-        public static void Add(ComplexSingle[] left, ComplexSingle[] right, ComplexSingle[] result)
+        public static void Divide(ComplexSingle[] left, ComplexSingle[] right, ComplexSingle[] result)
         {
             ComplexSingle zero = ComplexSingle.Zero;
             for (int length = left.Length, i = 0; i < length; i++)
