@@ -58,7 +58,7 @@ namespace Numerics {
         DriverCapabilities Capabilities {
             get;
         }
-        int Initialize(IStreamProcessor processor, int inputChannels, int outputChannels);
+        int Initialize(IStreamProcessor processor, int sampleRate, int requestedBufferSize);
         void Attach(IStreamProcessor processor);
         void Detach(IStreamProcessor processor);
     }

@@ -10,14 +10,14 @@ namespace Numerics {
     /// <summary>
     /// The singleton is created on first access without any locking.
     /// </summary>
-    internal sealed class AsioViewModel : INotifyPropertyChanged {
+    internal sealed class StreamingSettings : INotifyPropertyChanged {
         private ObservableCollection<string> streamServers = new ObservableCollection<string>();
         private List<ServerSlot> serverSlots = new List<ServerSlot>();
         private sealed class ServerSlot {
             public int referenceCount;
             public ServerConnection connection;
         }
-        public AsioViewModel() {
+        public StreamingSettings() {
             string[] serverNames = StreamServerDirectory.GetServerNames();
             foreach (string serverName in serverNames) {
                 streamServers.Add(serverName);
@@ -28,11 +28,11 @@ namespace Numerics {
                 serverSlots.Add(new ServerSlot {referenceCount = 0, connection = null});
             }
         }
-        private static AsioViewModel _singleton;
-        public static AsioViewModel singleton {
+        private static StreamingSettings _singleton;
+        public static StreamingSettings singleton {
             get {
                 if (_singleton == null) {
-                    _singleton = new AsioViewModel();
+                    _singleton = new StreamingSettings();
                 }
                 return _singleton;
             }
