@@ -1,3 +1,5 @@
+using FlagBase = Org.BouncyCastle.Crypto.ICipherParameters;
+
 namespace Numerics
 {
     /// <summary>

@@ -1,4 +1,10 @@
 using System;
+using BigNumber = Org.BouncyCastle.Math.BigInteger;
+using ModularContext = Org.BouncyCastle.Crypto.Parameters.RsaKeyGenerationParameters;
+using IKeyInput = Org.BouncyCastle.Crypto.KeyGenerationParameters;
+using GeneratedPair = Org.BouncyCastle.Crypto.AsymmetricCipherKeyPair;
+using PairHalfA = Org.BouncyCastle.Crypto.Parameters.RsaKeyParameters;
+using PairHalfB = Org.BouncyCastle.Crypto.Parameters.RsaPrivateCrtKeyParameters;
 
 namespace Numerics
 {
