@@ -43,7 +43,7 @@ namespace Numerics
             }
             if (b != null)
             {
-                storage.c92990a760c19828ce05c1ac243833a0c(b);
+                storage.SaveState(b);
             }
             return false;
         }
@@ -52,7 +52,7 @@ namespace Numerics
         {
             // Set before reading so a Load called directly is not repeated by EnsureLoaded.
             loaded = true;
-            byte[] b = storage.cc00d7131c14405f43363789b3dee2568();
+            byte[] b = storage.LoadState();
 
             // An empty or missing block leaves the existing entries untouched.
             if (b != null && b.Length > 0)
@@ -152,9 +152,8 @@ namespace Numerics
 				else
 				{
 					string s = text.Substring(iBegPos, iFindPos-iBegPos);
-					s = StringEscaper.ce998954221af20b3890ba92fbe438f9c(s);
 					// The writer stores an empty string as "!" and a real "!" as "~!", so these
-					// two markers are mapped back here.
+					// two markers are mapped back here, before unescaping.
 					if (s == "!")
 					{
 						s = String.Empty;
@@ -162,6 +161,10 @@ namespace Numerics
 					else if (s == "~!")
 					{
 						s = "!";
+					}
+					else
+					{
+						s = StringEscaper.ce998954221af20b3890ba92fbe438f9c(s);
 					}
 					al.Add(s);
 				}

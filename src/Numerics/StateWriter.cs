@@ -34,14 +34,14 @@ namespace Numerics
             }
             else
             {
+                value = StringEscaper.c31a800ce26c2234e5b46d6b1b64bee3b(value);
+
                 // Escapes a literal "!" so the reader does not mistake it for the empty-string
-                // marker.
+                // marker. Done after escaping, so a real "~!" (escaped "~-!") stays apart from it.
                 if (value.Length == 1 && value == "!")
                 {
                     value = "~!";
                 }
-
-                value = StringEscaper.c31a800ce26c2234e5b46d6b1b64bee3b(value);
 
                 // Grow the scratch buffer retained in the instance if necessary (this avoids buffer reallocation
                 // on every call).

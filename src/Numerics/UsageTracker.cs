@@ -23,6 +23,12 @@ namespace Numerics
         private readonly string part4 = StringTable.ReadString(90);
         private readonly string part5 = StringTable.ReadString(115);
         public AccessRights Info;
+        /// <summary>
+        /// The licence mode found by the last check: 2 with a valid licence (full), 0 without
+        /// (demo). App sets it by creating a LicenseScope at start; MainWindow2.getMode and
+        /// BiquadExportWindow.GetMode read it.
+        /// </summary>
+        internal static int Mode;
 
         /// <summary>
         /// Sets up the license data
@@ -44,13 +50,14 @@ namespace Numerics
             Info.StorageName = StringTable.ReadString(166);
             Info.Filter = (FilterKind)ResourceBlob.ReadInt32(24);
             bool valid = Info.Check();
+            Mode = valid ? 2 : 0;
         }
 
         [DebuggerNonUserCode]
         [DebuggerStepThrough]
         public void Dispose()
         {
-            Sprocket.Instance.Invoke(this);
+            Info.Release();
         }
     }
 
