@@ -1,19 +1,12 @@
 namespace Numerics
 {
-    internal sealed class LicenseWindow :
+    internal sealed partial class LicenseWindow :
         System.Windows.Window,
-        System.ComponentModel.INotifyPropertyChanged,
-        System.Windows.Markup.IComponentConnector
+        System.ComponentModel.INotifyPropertyChanged
     {
         private string _licenseCode;
         private AccessRights _license;
         private System.ComponentModel.PropertyChangedEventHandler propertyChanged;
-        internal LicenseWindow licenseWindow;
-        internal System.Windows.Controls.Expander activateOnlineExpander;
-        internal System.Windows.Controls.Expander activateOfflineExpander;
-        internal System.Windows.Controls.Expander deactivateExpander;
-        internal System.Windows.Controls.Expander buyExpander;
-        private bool _contentLoaded;
         private string _machineCode;
         private string _activatedLicenseCode;
         private string _licenseStatus;
@@ -36,11 +29,11 @@ namespace Numerics
             cipher[ResourceBlob.ReadInt32(987)] = keyPart3;
             cipher[ResourceBlob.ReadInt32(991)] = keyPart4;
             cipher[ResourceBlob.ReadInt32(995)] = keyPart5;
-            _license.pu = StringArrayConcat.Concat(cipher);
-            _license.data = StringTable.ReadString(166);
-            _license.kind = (FilterKind)ResourceBlob.ReadInt32(999);
+            _license.Identity = StringArrayConcat.Concat(cipher);
+            _license.StorageName = StringTable.ReadString(166);
+            _license.Filter = (FilterKind)ResourceBlob.ReadInt32(999);
 
-            _license.verify();
+            _license.Check();
             UpdateStatus();
 
             machineCode = _license.machineCode();
@@ -51,87 +44,146 @@ namespace Numerics
 
         public string licenseCode
         {
-            get { return MenuBuilder.Instance.Invoke(this); }
-            set { ProgressReporter.Instance.Invoke(this, value); }
+            get { return _licenseCode; }
+            set { SetProperty(ref _licenseCode, value, "licenseCode"); }
         }
 
         public string machineCode
         {
-            get { return Windowing.Instance.Invoke(this); }
-            set { InstanceHolder70.Instance.Invoke(this, value); }
+            get { return _machineCode; }
+            set { SetProperty(ref _machineCode, value, "machineCode"); }
         }
 
         public string activatedLicenseCode
         {
-            get { return FilterPanel.Instance.Invoke(this); }
-            set { LogFormatter.Instance.Invoke(this, value); }
+            get { return _activatedLicenseCode; }
+            set { SetProperty(ref _activatedLicenseCode, value, "activatedLicenseCode"); }
         }
 
         public string licenseStatus
         {
-            get { return Ferrite.Instance.Invoke(this); }
-            set { InstanceHolder23.Instance.Invoke(this, value); }
+            get { return _licenseStatus; }
+            set { SetProperty(ref _licenseStatus, value, "licenseStatus"); }
         }
 
         public void LicenseWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-                InstanceHolder93.Instance.Invoke(this, sender, e);
+            _license.Release();
         }
 
         private void UpdateStatus()
         {
-                FileWatcher.Instance.Invoke(this);
+            bool valid = _license.Status == OptionFlags.None;
+            if (valid)
+            {
+                licenseStatus = "Activated: full version" + (_license.HasExpiry ? " until " + _license.ExpiryDate.ToShortDateString() : string.Empty) + ".";
+            }
+            else
+            {
+                licenseStatus = "Not activated: demo version. " + _license.BuildStatusReport();
+            }
+            activatedLicenseCode = valid ? _license.LicenseText : string.Empty;
+            LicenseScope.Mode = valid ? 2 : 0;
         }
 
         private void ActivateOnlineButton_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-                InstanceHolder26.Instance.Invoke(this, sender, e);
+            // The service address belongs to the hidden licence configuration, which this source
+            // does not contain.
+            if (StringEscaper.IsNullOrEmpty(_license.ServiceAddress))
+            {
+                licenseStatus = "No licence service is set: activate offline.";
+                return;
+            }
+            try
+            {
+                using (System.Net.WebClient client = new System.Net.WebClient())
+                {
+                    System.Collections.Specialized.NameValueCollection form = new System.Collections.Specialized.NameValueCollection();
+                    form["licenseCode"] = licenseCode;
+                    form["machineCode"] = machineCode;
+                    _license.Activate(System.Text.Encoding.UTF8.GetString(client.UploadValues(_license.ServiceAddress, form)));
+                }
+                UpdateStatus();
+            }
+            catch (System.Exception ex)
+            {
+                licenseStatus = ex.Message;
+            }
         }
 
         private void ActivateOfflineButton_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-                InstanceHolder17.Instance.Invoke(this, sender, e);
+            try
+            {
+                _license.Activate(licenseCode);
+                UpdateStatus();
+            }
+            catch (System.Exception ex)
+            {
+                licenseStatus = ex.Message;
+            }
         }
 
         private void DeactivateButton_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-                Mixer.Instance.Invoke(this, sender, e);
+            try
+            {
+                _license.Deactivate();
+                UpdateStatus();
+            }
+            catch (System.Exception ex)
+            {
+                licenseStatus = ex.Message;
+            }
         }
 
         private void ActivateOnlineExpander_Expanded(object sender, System.Windows.RoutedEventArgs e)
         {
-                GridSettings.Instance.Invoke(this, sender, e);
+            activateOfflineExpander.IsExpanded = false;
+            deactivateExpander.IsExpanded = false;
+            buyExpander.IsExpanded = false;
         }
 
         private void ActivateOfflineExpander_Expanded(object sender, System.Windows.RoutedEventArgs e)
         {
-                InstanceHolder84.Instance.Invoke(this, sender, e);
+            activateOnlineExpander.IsExpanded = false;
+            deactivateExpander.IsExpanded = false;
+            buyExpander.IsExpanded = false;
         }
 
         private void DeactivateExpander_Expanded(object sender, System.Windows.RoutedEventArgs e)
         {
-                InstanceHolder12.Instance.Invoke(this, sender, e);
+            activateOnlineExpander.IsExpanded = false;
+            activateOfflineExpander.IsExpanded = false;
+            buyExpander.IsExpanded = false;
         }
 
         private void BuyExpander_Expanded(object sender, System.Windows.RoutedEventArgs e)
         {
-                Marker.Instance.Invoke(this, sender, e);
+            activateOnlineExpander.IsExpanded = false;
+            activateOfflineExpander.IsExpanded = false;
+            deactivateExpander.IsExpanded = false;
         }
 
         private void Hyperlink_RequestNavigate(object sender, System.Windows.Navigation.RequestNavigateEventArgs e)
         {
-                Tracer.Instance.Invoke(this, sender, e);
+            System.Diagnostics.Process.Start(e.Uri.AbsoluteUri);
+            e.Handled = true;
         }
 
         public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged
         {
-            add { Coil.Instance.Invoke(this, value); }
-            remove { InstanceHolder07.Instance.Invoke(this, value); }
+            add { propertyChanged += value; }
+            remove { propertyChanged -= value; }
         }
 
         protected void OnPropertyChanged(string propertyName)
         {
-            InstanceHolder77.Instance.Invoke(this, propertyName);
+            if (propertyChanged != null)
+            {
+                propertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+            }
         }
 
         protected bool SetProperty<T>(ref T storage, T value, string propertyName)
@@ -144,25 +196,6 @@ namespace Numerics
             storage = value;
             this.OnPropertyChanged(propertyName);
             return ResourceBlob.ReadInt32(955) != 0;
-        }
-
-        [System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent()
-        {
-                InstanceHolder61.Instance.Invoke(this);
-        }
-
-        [System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        internal System.Delegate CreateDelegate(System.Type delegateType, string handler)
-        {
-            return Ballast.Instance.Invoke(this, delegateType, handler);
-        }
-
-        [System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
-        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target)
-        {
-            ChartPanel.Instance.Invoke(this, connectionId, target);
         }
     }
 }
