@@ -158,7 +158,7 @@ namespace Fenvitro.Briverel.Models
                 if (value != _description)
                 {
                     _description = value;
-                    NotifyPropertyChanged("Description");
+                    NotifyPropertyChanged("description");
                     IsDirty = true;
                 }
             }
@@ -180,6 +180,8 @@ namespace Fenvitro.Briverel.Models
                 _matrixFilter.sampleRate = _sampleRate;
                 _matrixFilter.audioInputs = audioInputs;
                 _matrixFilter.audioOutputs = audioOutputs;
+                // A loaded matrix may use channels the driver lacks; they still need entries.
+                UpdateAudioInputsAndOutputs();
                 NotifyPropertyChanged("matrixFilter");
             }
         }
@@ -313,7 +315,8 @@ namespace Fenvitro.Briverel.Models
                         wasPlaying = true;
                         Stop();
                     }
-                    if (_streamServerNumberReal != -1)
+                    // Only a server this config did acquire is released.
+                    if (_streamServerNumberReal != -1 && _streamServer != null)
                     {
                         StreamingSettings.singleton.ReleaseServer(_streamServerNumberReal);
                     }
@@ -571,7 +574,8 @@ namespace Fenvitro.Briverel.Models
                 {
                     // supprimer les abonnements
                     Properties.Settings.Default.PropertyChanged -= Default_PropertyChanged;
-                    // unlock the stream server if opened
+                    // stop playing and retrying, then unlock the stream server if opened
+                    Stop();
                     this.streamServerNumberReal = -1;
 
                     configView.Dispose();

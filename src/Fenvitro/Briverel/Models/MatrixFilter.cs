@@ -47,6 +47,10 @@ namespace Fenvitro.Briverel.Models{
                         {
                         soloMuteGroupManagerForInputStrips.Register(inputStrips[i].solomute);
                         }
+                    if (parentConfig != null)
+                        {
+                        parentConfig.UpdateAudioInputsAndOutputs();
+                        }
                     }
                 else if (e.Action == NotifyCollectionChangedAction.Remove)
                     {
@@ -80,6 +84,10 @@ namespace Fenvitro.Briverel.Models{
                             // its output strip. The element is built from the current inputStrips.
                             matrixElementFilters.Insert(i, new MatrixElementFilter(inputStrips, outputStrips[i]));
                             soloMuteGroupManagerForOutputStrips.Register(outputStrips[i].solomute);
+                            }
+                        if (parentConfig != null)
+                            {
+                            parentConfig.UpdateAudioInputsAndOutputs();
                             }
                         }
                     else if (e.Action == NotifyCollectionChangedAction.Remove)
