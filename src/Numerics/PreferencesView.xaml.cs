@@ -16,13 +16,13 @@ namespace Numerics
     {
         /// <summary>
         /// The checkbox state comes from the per-user Run key: autostart counts as on when a value
-        /// named after the product exists there.
+        /// named after the product exists there (a missing key counts as off).
         /// </summary>
         public SettingsWindow()
         {
             RegistryKey rk = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run", true);
 
-            if (rk.GetValue(Assembly.getProductName()) != null)
+            if (rk != null && rk.GetValue(Assembly.getProductName()) != null)
                 StartWhenWindowsStarts = true;
             else
                 StartWhenWindowsStarts = false;
@@ -42,11 +42,17 @@ namespace Numerics
         }
 
         /// <summary>
-        /// These are plain auto-properties, so they raise no change notification.
+        /// Plain auto-properties that raise no change notification, except ConfigFileLoadedOnStartup,
+        /// which the file picker sets while the window is open.
         /// </summary>
         public bool StartWhenWindowsStarts { get; set; }
         public bool LoadConfigOnStartup { get; set; }
-        public string ConfigFileLoadedOnStartup { get; set; }
+        private string _configFileLoadedOnStartup;
+        public string ConfigFileLoadedOnStartup
+        {
+            get { return _configFileLoadedOnStartup; }
+            set { SetProperty(ref _configFileLoadedOnStartup, value, "ConfigFileLoadedOnStartup"); }
+        }
         public bool PlayLoadedConfigOnStartup { get; set; }
         public bool MinimizeWindowOnStartup { get; set; }
         public bool CloseToSystemTray { get; set; }
@@ -54,8 +60,8 @@ namespace Numerics
         public int UpdatePeriodInDays { get; set; }
 
         /// <summary>
-        /// OK copies every option back into Settings.Default. Autostart is written through the
-        /// register rather than stored in Settings.
+        /// OK copies every option back into Settings.Default and saves them. Autostart is written
+        /// through the register rather than stored in Settings.
         /// </summary>
         private void ButtonOk_Click(object sender, RoutedEventArgs e)
         {
@@ -66,9 +72,10 @@ namespace Numerics
             Settings.Default.CloseToSystemTray = CloseToSystemTray;
             Settings.Default.PeriodicCheckForUpdate_Activated = EnableAutomaticUpdateCheck;
             Settings.Default.PeriodicCheckForUpdate_PeriodInDays = UpdatePeriodInDays;
+            Settings.Default.Save();
 
             // The window closes only after the autostart entry has been written.
-            Register r = Main.singleton.register;
+            Register r = MainWindow.singleton.register;
             r.WriteAutoStartup(StartWhenWindowsStarts);
 
             Close();

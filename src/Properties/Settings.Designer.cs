@@ -117,5 +117,17 @@ namespace Fenvitro.Briverel.Properties {
                 this["PeriodicCheckForUpdate_PeriodInDays"] = value;
             }
         }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("01/01/2000 00:00:00")]
+        public global::System.DateTime PeriodicCheckForUpdate_LastCheck {
+            get {
+                return ((global::System.DateTime)(this["PeriodicCheckForUpdate_LastCheck"]));
+            }
+            set {
+                this["PeriodicCheckForUpdate_LastCheck"] = value;
+            }
+        }
     }
 }
