@@ -39,14 +39,13 @@ namespace Numerics
         public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
-        /// These four are set directly and raise no change notification; only isEnabled and
-        /// visibility go through SetProperty.
+        /// The score and message go through SetProperty too, so the window shows each change.
         /// </summary>
-        public int win { get { return _win; } set { _win = value; } }
-        public int tries { get { return _tries; } set { _tries = value; } }
-        public string confidence { get { return _confidence; } set { _confidence = value; } }
-        public string msgText { get { return _msgText; } set { _msgText = value; } }
-        public Brush msgBrush { get { return _msgBrush; } set { _msgBrush = value; } }
+        public int win { get { return _win; } set { SetProperty(ref _win, value, "win"); } }
+        public int tries { get { return _tries; } set { SetProperty(ref _tries, value, "tries"); } }
+        public string confidence { get { return _confidence; } set { SetProperty(ref _confidence, value, "confidence"); } }
+        public string msgText { get { return _msgText; } set { SetProperty(ref _msgText, value, "msgText"); } }
+        public Brush msgBrush { get { return _msgBrush; } set { SetProperty(ref _msgBrush, value, "msgBrush"); } }
 
         public bool isEnabled
         {
@@ -84,7 +83,7 @@ namespace Numerics
             InitializeComponent();
 
             // Retrieve the Configs ObjectDataProvider from the static resources
-            configs = (Configs)this.FindResource("ConfigList");
+            configs = (Configs)this.FindResource("Configs");
 
             // Preselect the first two configurations where they exist
             if (configs.Count >= 1)
@@ -359,6 +358,8 @@ namespace Numerics
         {
             selectedConfigA = configComboA.SelectedItem as Config;
             selectedConfigB = configComboB.SelectedItem as Config;
+            // A new pair needs a new X drawn from it.
+            showStartButton();
 
             if (configComboA.SelectedItem != null && configComboB.SelectedItem != null)
                 playPanel.IsEnabled = true;
@@ -380,6 +381,56 @@ namespace Numerics
 		}
 
         #region HelperFunctions
+        /// <summary>
+        /// The licence mode found at start: 2 is full; in any other mode the panel stays disabled.
+        /// </summary>
+        int getMode()
+        {
+            return LicenseScope.Mode;
+        }
+
+        /// <summary>
+        /// Draws the X of the round that starts, from the selected pair, so the first answer is
+        /// scored against a real X; it is not played until the user asks for it.
+        /// </summary>
+        void showStartButton()
+        {
+            if (rand.Next(2) > 0)
+                activeConfig = selectedConfigA;
+            else
+                activeConfig = selectedConfigB;
+        }
+
+        void initMessage()
+        {
+            confidence = "";
+            msgText = "Tested X is: ------";
+            msgBrush = System.Windows.Media.Brushes.Black;
+        }
+
+        /// <summary>
+        /// Starts the listening of a new round on its X; the counts are kept.
+        /// </summary>
+        void Restart()
+        {
+            activeConfig.Apply();
+        }
+
+        /// <summary>
+        /// The probability that fewer than win right answers come from guessing (each try right
+        /// with chance 0.5): the sum of C(tries, k) / 2^tries for k below win. 8 of 8 gives
+        /// 255/256 = 0.996, 5 of 10 gives 386/1024 = 0.377. Worked in logarithms so 2^tries
+        /// beyond the double range still divides; no right answer gives Log(0), so 0.
+        /// </summary>
+        double testConfidence(int win, int tries)
+        {
+            BigInteger triesFact = fact(tries, 1);
+            BigInteger sum = 0;
+            for (int k = 0; k < win; k++)
+                sum += triesFact / (fact(k, 1) * fact(tries - k, 1));
+            return Math.Exp(BigInteger.Log(sum) - tries * Math.Log(2));
+        }
+
         /// <summary>
         /// Factorial with an accumulator: fact(x, 1) is x!, for example fact(5, 1) = 120, and both
         /// 0 and 1 return y unchanged. BigInteger keeps large x from overflowing, but each step

@@ -688,6 +688,20 @@ namespace Fenvitro.Briverel.Models
         }
 
         /// <summary>
+        /// Makes this config the one heard: every other open config that plays or waits to play
+        /// (a reconnecting one counts) is stopped, then this one plays.
+        /// </summary>
+        public void Apply()
+        {
+            foreach (Config config in (Configs)System.Windows.Application.Current.FindResource("Configs"))
+            {
+                if (config != this && config.isPlayActive)
+                    config.Stop();
+            }
+            Play();
+        }
+
+        /// <summary>
         /// Holds the same lock object that was handed to the matrix filter, so work guarded by that
         /// lock cannot overlap a buffer pass. The lock is copied to a local so Exit releases
         /// exactly the object entered. lockWasTaken keeps Exit from running if Enter never acquired
