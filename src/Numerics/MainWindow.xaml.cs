@@ -6,6 +6,7 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Xml;
 using System.Xml.Serialization;
+using Fenvitro.Briverel;
 using Fenvitro.Briverel.Models;
 using Fenvitro.Briverel.Properties;
 
@@ -20,6 +21,7 @@ namespace Numerics
         private const string FileFilter = "Briverel files (*.Briverel)|*.Briverel";
 
         public static MainWindow singleton;
+        public Register register = new Register();
         private readonly Configs configs;
         private bool exiting;
 

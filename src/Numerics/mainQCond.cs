@@ -69,6 +69,7 @@ namespace Numerics { public sealed partial class App : System.Windows.Applicatio
                 mainWindow.Show();
             }
             started = true;
+            UpdateCheck.CheckPeriodically();
         }
 
         [System.Diagnostics.DebuggerNonUserCodeAttribute()]
@@ -88,6 +89,9 @@ namespace Numerics { public sealed partial class App : System.Windows.Applicatio
         [System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [System.Diagnostics.DebuggerStepThroughAttribute()]
         private void ProcessCommandLineArgs(System.Collections.Generic.IList<string> args) {
+            if (args.Contains(Register.StartedWithWindowsArgument)) {
+                ApplicationStartedWithWindows = true;
+            }
             HandleCommandLineArgs(args);
         }
 
