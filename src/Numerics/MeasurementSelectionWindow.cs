@@ -3,21 +3,14 @@ namespace Numerics
     using System;
     using System.Windows;
     using System.Windows.Controls;
+    using Fenvitro.Briverel.Misc;
+    using Fenvitro.Briverel.Models;
+    using Microsoft.Win32;
 
-    internal sealed class MeasurementSelectionWindow : 
-        System.Windows.Window,
-        System.Windows.Markup.IComponentConnector
+    internal sealed partial class MeasurementSelectionWindow : Window
     {
         private System.Windows.GridLength[] rowHeights;
-        internal MeasurementSelectionWindow measurementWindow;
-        internal System.Windows.Controls.Grid mainGrid;
-        internal Expander horizontalAxisExpander;
-        internal System.Windows.Controls.ListView horizontalAxisList;
-        internal System.Windows.Controls.GridSplitter rowSplitter;
-        internal System.Windows.Controls.Expander verticalAxisExpander;
-        internal System.Windows.Controls.ListView verticalAxisList;
 
-        private bool _contentLoaded;
         private bool _isEnabled;
 
         public MeasurementSelectionWindow()
@@ -43,111 +36,185 @@ namespace Numerics
 
         public bool isEnabled
         {
-            get { return Nexus.Instance.Invoke(this); }
-            set { WindowState2.Instance.Invoke(this, value); }
+            get { return _isEnabled; }
+            set { _isEnabled = value; }
         }
 
         private void OnAxisFilenameButton_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-                Flange.Instance.Invoke(this, sender, e);
+            var element = DataContext as OutputSelectionElement;
+            if (element != null)
+            {
+                var dlg = new OpenFileDialog()
+                {
+                    FileName = "",
+                    DefaultExt = ".txt",
+                    Filter = "Frequency response |*.txt;*.frd|All files |*.*",
+                    Title = "Open On-Axis Measurement",
+                };
+
+                var dlgResult = dlg.ShowDialog(this);
+                if (dlgResult.HasValue && dlgResult.Value)
+                {
+                    // Setting the name loads the file.
+                    element.onAxisFrequencyResponse.filename = dlg.FileName;
+                }
+            }
         }
 
         private void OnAxisFilenameClearButton_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-                Socket.Instance.Invoke(this, sender, e);
+            var element = DataContext as OutputSelectionElement;
+            if (element != null)
+            {
+                element.onAxisFrequencyResponse.filename = "";
+            }
         }
 
         private void HorizOffAxisAddButton_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-                InstanceHolder94.Instance.Invoke(this, sender, e);
+            AddOffAxisMeasurement(sender, e, true);
         }
 
         private void VerticalOffAxisAddButton_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-                LayoutCache.Instance.Invoke(this, sender, e);
+            AddOffAxisMeasurement(sender, e, false);
         }
 
         void AddOffAxisMeasurement(object sender, RoutedEventArgs e, bool horizontal)
         {
-                Rail.Instance.Invoke(this, sender, e, horizontal);
+            var element = DataContext as OutputSelectionElement;
+            if (element == null)
+                return;
+
+            var dlg = new OpenFileDialog()
+            {
+                FileName = "",
+                DefaultExt = ".txt",
+                Filter = "Frequency response |*.txt;*.frd|All files |*.*",
+                Title = horizontal ? "Add Horizontal Off-Axis Measurement" : "Add Vertical Off-Axis Measurement",
+            };
+
+            var dlgResult = dlg.ShowDialog(this);
+            if (dlgResult.HasValue && dlgResult.Value)
+            {
+                // The new line takes its set's gain, delay and smoothing, since the set's setters
+                // only reach lines already present. Its angle is typed in the list.
+                var file = new FrequencyResponseFile();
+                file.gainOffsetDb = horizontal ? element.horizOffAxisGainDbOffset : element.verticalOffAxisGainDbOffset;
+                file.delayMs = horizontal ? element.horizOffAxisDelayMs : element.verticalOffAxisDelayMs;
+                file.smoothing = horizontal ? element.horizOffAxisSmoothing : element.verticalOffAxisSmoothing;
+                file.filename = dlg.FileName;
+
+                var line = new OutputSelectionElement.AngleFrequencyLine();
+                line.select = true;
+                line.angle = 0;
+                line.frequencyResponseFile = file;
+
+                if (horizontal)
+                {
+                    element.horizOffAxisFrequencyResponses.Add(line);
+                    horizontalAxisList.SelectedItem = line;
+                    horizontalAxisList.ScrollIntoView(line);
+                }
+                else
+                {
+                    element.verticalOffAxisFrequencyResponses.Add(line);
+                    verticalAxisList.SelectedItem = line;
+                    verticalAxisList.ScrollIntoView(line);
+                }
+            }
         }
 
         private void HorizOffAxisDeleteButton_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-                LayoutEngine.Instance.Invoke(this, sender, e);
+            DeleteOffAxisMeasurement(sender, e, true);
         }
 
         private void VerticalOffAxisDeleteButton_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-                Throttle.Instance.Invoke(this, sender, e);
+            DeleteOffAxisMeasurement(sender, e, false);
         }
 
         void DeleteOffAxisMeasurement(object sender, RoutedEventArgs e, bool horizontal)
         {
-                InstanceHolder34.Instance.Invoke(this, sender, e, horizontal);
+            var element = DataContext as OutputSelectionElement;
+            if (element == null)
+                return;
+
+            ListView list = horizontal ? horizontalAxisList : verticalAxisList;
+            TrulyObservableCollection<OutputSelectionElement.AngleFrequencyLine> lines = horizontal ? element.horizOffAxisFrequencyResponses : element.verticalOffAxisFrequencyResponses;
+
+            // The selection is copied first, because removing a line also removes it from
+            // SelectedItems.
+            OutputSelectionElement.AngleFrequencyLine[] selected = AngleFrequencyLineArrayFactory.CreateAngleFrequencyLineArray(list.SelectedItems.Count);
+            list.SelectedItems.CopyTo(selected, 0);
+            foreach (var line in selected)
+            {
+                lines.Remove(line);
+            }
         }
 
         private void HorizOffAxisClearButton_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-                InstanceHolder78.Instance.Invoke(this, sender, e);
+            ClearOffAxisMeasurements(sender, e, true);
         }
 
         private void VerticalOffAxisClearButton_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-                HistoryStack.Instance.Invoke(this, sender, e);
+            ClearOffAxisMeasurements(sender, e, false);
         }
 
         void ClearOffAxisMeasurements(object sender, RoutedEventArgs e, bool horizontal)
         {
-                TooltipProvider.Instance.Invoke(this, sender, e, horizontal);
+            var element = DataContext as OutputSelectionElement;
+            if (element != null)
+            {
+                if (horizontal)
+                    element.horizOffAxisFrequencyResponses.Clear();
+                else
+                    element.verticalOffAxisFrequencyResponses.Clear();
+            }
         }
 
         private void MeasurementSelectionWindowName_ContentRendered(object sender, EventArgs e)
         {
-                InstanceHolder59.Instance.Invoke(this, sender, e);
+            // The window opens at its content's height; after that it is sized by hand, so the
+            // expanders and the splitter share its height instead of resizing it.
+            SizeToContent = SizeToContent.Manual;
         }
 
         private int GetHorizontalRow()
         {
-            return InstanceHolder49.Instance.Invoke(this);
+            return Grid.GetRow(horizontalAxisExpander);
         }
 
         private int GetVerticalRow()
         {
-            return InstanceHolder01.Instance.Invoke(this);
+            return Grid.GetRow(verticalAxisExpander);
         }
 
         void ExpandedOrCollapsed(object sender, RoutedEventArgs e)
         {
-                FormState.Instance.Invoke(this, sender, e);
+            Expander expander = sender as Expander;
+            int row = expander == horizontalAxisExpander ? GetHorizontalRow() : GetVerticalRow();
+            if (expander.IsExpanded)
+            {
+                // While expanded, the row gets back the height it had, so its list can scroll;
+                // collapsed, it shrinks to the header and keeps that height for later.
+                mainGrid.RowDefinitions[row].Height = rowHeights[row];
+            }
+            else
+            {
+                rowHeights[row] = mainGrid.RowDefinitions[row].Height;
+                mainGrid.RowDefinitions[row].Height = GridLength.Auto;
+            }
         }
 
         void SetupExpander(Expander sender)
         {
-                InstanceHolder82.Instance.Invoke(this, sender);
-        }
-
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Design", "CA1062:Validate arguments of public methods", MessageId = "0", Justification = "Sealed class, fields always come from the same assembly")]
-        public void InitializeComponent()
-        {
-            Gate.Instance.Invoke(this);
-        }
-
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        internal System.Delegate CreateDelegate(System.Type delegateType, string handler)
-        {
-            return MeasureTool.Instance.Invoke(this, delegateType, handler);
-        }
-
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
-        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target)
-        {
-            Lens.Instance.Invoke(this, connectionId, target);
+            // Sizes the row for the state the expander opens in.
+            ExpandedOrCollapsed(sender, null);
         }
     }
 }

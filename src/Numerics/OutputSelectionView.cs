@@ -5,13 +5,8 @@ namespace Numerics
     using System.Windows.Controls;
     using Fenvitro.Briverel.Models;
 
-    internal sealed class OutputSelectionView : 
-        System.Windows.Controls.UserControl, 
-        System.Windows.Markup.IComponentConnector, 
-        System.Windows.Markup.IStyleConnector
+    internal sealed partial class OutputSelectionView : System.Windows.Controls.UserControl
     {
-        private bool _contentLoaded;
-
         public OutputSelectionView()
         {
             InitializeComponent();
@@ -34,65 +29,6 @@ namespace Numerics
             System.Windows.Media.Color color = ln.matrixElementFilter.outputStrip.color;
             ColorPicker.PickColor(ref color);
             ln.matrixElementFilter.outputStrip.color = color;
-        }
-
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Design", "CA1062:Validate arguments of public methods", MessageId = "0", Justification = "Sealed class, fields always come from the same assembly")]
-        public void InitializeComponent()
-        {
-            if (_contentLoaded)
-            {
-                return;
-            }
-            _contentLoaded = true;
-            System.Uri resourceLocater = new System.Uri("/BRIVEREL;component/views/outputselectionview.xaml", System.UriKind.Relative);
-            
-            #line 1 "..\..\..\Views\OutputSelectionView.xaml"
-            System.Windows.Application.LoadComponent(this, resourceLocater);
-            
-            #line default
-            #line hidden
-        }
-
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Design", "CA1062:Validate arguments of public methods", MessageId = "0", Justification = "Sealed class, fields always come from the same assembly")]
-        [System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Maintainability", "CA1502:AvoidExcessiveComplexity", Justification = "Generated code.")]
-        [System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1800:DoNotCastUnnecessarily", Justification = "Generated code.")]
-        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target)
-        {
-            this._contentLoaded = true;
-        }
-
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
-        [System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Design", "CA1062:Validate arguments of public methods", MessageId = "0", Justification = "Sealed class, fields always come from the same assembly")]
-        [System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Maintainability", "CA1502:AvoidExcessiveComplexity", Justification = "Generated code.")]
-        [System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1800:DoNotCastUnnecessarily", Justification = "Generated code.")]
-        void System.Windows.Markup.IStyleConnector.Connect(int connectionId, object target)
-        {
-        switch (connectionId)
-        {
-        case 1:
-        
-        #line 42 "..\..\..\Views\OutputSelectionView.xaml"
-        ((System.Windows.Controls.Button)(target)).Click += new System.Windows.RoutedEventHandler(this.ColorButton_Click);
-        
-        #line default
-        #line hidden
-        return;
-        case 2:
-        
-        #line 47 "..\..\..\Views\OutputSelectionView.xaml"
-        ((System.Windows.Controls.Button)(target)).Click += new System.Windows.RoutedEventHandler(this.MeasurementButton_Click);
-        
-        #line default
-        #line hidden
-        return;
-        }
-        
         }
     }
 }

@@ -32,7 +32,8 @@ namespace Fenvitro.Briverel.Models
             { 
                 _filename = value; 
                 // Loading happens on assignment. A null or empty name clears the response, and a
-                // name that cannot be opened makes StreamReader throw out of this setter.
+                // name that cannot be opened clears it too and is reported by loadFile, so the name
+                // is kept and the rest of a config still loads.
                 loadFile(_filename);
                 NotifyPropertyChanged("filename");
             }
@@ -157,12 +158,12 @@ namespace Fenvitro.Briverel.Models
                             // 150 gives 1.5.
                             transfert[i].amplitude = amp0 + (f - f0) * (amp1 - amp0) / (f1 - f0);
                             transfert[i].phase = phase0 + (f - f0) * (phase1 - phase0) / (f1 - f0);
-
-                            transfert[i].amplitude *= _gainOffsetK;
-                            // The delay becomes a linear phase in degrees: 1 ms at 1000 Hz gives
-                            // -360.
-                            transfert[i].phase += -1.0 * f * (_delayMs / 1000.0) * 360.0;
                         }
+
+                        transfert[i].amplitude *= _gainOffsetK;
+                        // The delay becomes a linear phase in degrees: 1 ms at 1000 Hz gives
+                        // -360.
+                        transfert[i].phase += -1.0 * f * (_delayMs / 1000.0) * 360.0;
                     }
                 }
                 else
@@ -344,7 +345,19 @@ namespace Fenvitro.Briverel.Models
                 return;
             }
 
-            StreamReader sr = new StreamReader(file);
+            StreamReader sr;
+            try
+            {
+                sr = new StreamReader(file);
+            }
+            catch (IOException ex)
+            {
+                // A moved or deleted measurement file leaves this response empty. The report goes
+                // to the trace listeners, since this model holds no window type.
+                microphoneReponse = null;
+                System.Diagnostics.Trace.TraceWarning("Error while reading file:\n" + ex.Message);
+                return;
+            }
             List<FrequencyPoint> samples = new List<FrequencyPoint>();
 
             while (sr.EndOfStream == false)
