@@ -247,7 +247,8 @@ namespace Numerics
                 else
                 {
                     outputBufferRef = null;
-                    rampStepIndex = 0;
+                    // No ramp is left pending, so the next block starts at the target gain.
+                    rampStepIndex = -1;
                 }
                 outputBufferRefIsProcessed = true;
             }
