@@ -25,6 +25,18 @@ namespace Numerics
         }
 
         /// <summary>
+        /// The colour goes through a copy passed by ref and is written back so the strip's setter
+        /// runs.
+        /// </summary>
+        private void ColorButton_Click(object sender, RoutedEventArgs e)
+        {
+            OutputStrip a = DataContext as OutputStrip;
+            System.Windows.Media.Color color = a.color;
+            ColorPicker.PickColor(ref color);
+            a.color = color;
+        }
+
+        /// <summary>
         /// A double-click on the gain slider puts gain back to 0 dB.
         /// </summary>
         private void GainSlider_MouseDoubleClick(object sender, MouseButtonEventArgs e)

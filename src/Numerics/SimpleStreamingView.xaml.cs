@@ -62,7 +62,7 @@ namespace Numerics
             InitializeComponent();
             // The Configs collection is the application resource, and its default view is shared
             // with every other binding to it.
-            configs = ((Configs)System.Windows.Application.Current.FindResource("Configs"));
+            configs = ConfigsCast.ToConfigs(System.Windows.Application.Current.FindResource("Configs"));
 
             coll = CollectionViewSource.GetDefaultView(configs);
             // Changing the current item in that view becomes the playing config, which stops the

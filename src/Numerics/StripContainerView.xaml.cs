@@ -1,13 +1,17 @@
 using Fenvitro.Briverel.Models;
 using System;
+using System.Collections;
 using System.Collections.ObjectModel;
 using System.Drawing.Imaging;
+using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Effects;
+using System.Xml;
+using System.Xml.Serialization;
 
 namespace Numerics
 {
@@ -17,9 +21,9 @@ namespace Numerics
     internal sealed partial class StripContainerView : UserControl
     {
         /// <summary>
-        /// StripList is typed as object, but the button handlers cast it to
-        /// ObservableCollection&lt;Object&gt;; any other collection type makes that cast yield null
-        /// and the Add, Clear or RemoveAt call throw.
+        /// StripList is the config's matrixFilter.inputStrips (a FiltersCollection&lt;InputStrip&gt;)
+        /// or its matrixFilter.outputStrips (an ObservableCollection&lt;OutputStrip&gt;); the
+        /// handlers tell the two apart by that type.
         /// </summary>
         public static readonly DependencyProperty StripListProperty = DependencyProperty.Register
                                                         ("StripList",
@@ -43,7 +47,7 @@ namespace Numerics
                                                         ("config",
                                                         typeof(Config),
                                                         typeof(StripContainerView),
-                                                        new PropertyMetadata(PropertyChangedCallbackHolder.Callback));
+                                                        new PropertyMetadata(null));
 
         public Config config
         {
@@ -97,18 +101,31 @@ namespace Numerics
         static int staticAppVersion;
         static int staticAppVersion2;
 
+        /// <summary>
+        /// The last copied strip as XML text, shared by every container; empty until a copy.
+        /// </summary>
+        static string copiedStrip = string.Empty;
+
         #region Strip Buttons
         /// <summary>
-        /// Appends one empty strip and scrolls the main window's strip scroller to the right end so
-        /// the new strip is visible. Requires Application.Current.MainWindow to be a MainWindow.
+        /// Appends one new strip, an output strip taking the config's next output colour, and
+        /// scrolls the main window's strip scroller to the right end so the new strip is visible.
+        /// Requires Application.Current.MainWindow to be a MainWindow.
         /// </summary>
         private void ButtonAdd_Click(object sender, RoutedEventArgs e)
         {
-            var stripView = StripList as ObservableCollection<Object>;
+            object strip;
+            if (StripList is FiltersCollection<InputStrip>)
+            {
+                strip = new InputStrip();
+            }
+            else
+            {
+                strip = new OutputStrip() { color = config.colorGeneratorForOutputStrips.NextColor() };
+            }
 
-            EmptyStripView EmptyStrip = new EmptyStripView();
-
-            stripView.Add(EmptyStrip);
+            ((IList)StripList).Add(strip);
+            container.SelectedItem = strip;
 
             this.InitWatch();
 
@@ -119,94 +136,66 @@ namespace Numerics
 
         private void ButtonDelete_Click(object sender, RoutedEventArgs e)
         {
-            try
+            if (container.SelectedItem != null)
             {
-
-                // With no InputStripView in the logical tree, delete resets the list to a single
-                // empty strip instead of removing one.
-                if (LogicalTreeHelper.FindLogicalNode(this, "InputStripView") == null)
-                {
-                    var stripViews = StripList as ObservableCollection<Object>;
-                    stripViews.Clear();
-
-                    var EmptyStrip = new EmptyStripView();
-                    stripViews.Add(EmptyStrip);
-
-                    return;
-                }
-
-                var Strips = StripList as ObservableCollection<Object>;
-
-                var config = MainUI.Instance.config;
-                if (config != null)
-                {
-                    // Trims from the end until the count is at most sectionCount - 1. Example:
-                    // sectionCount 4 with 5 strips removes two, leaving 3. The Count > 0 test
-                    // stops the loop on an empty list.
-                    while (config.sectionCount - 1 < Strips.Count && Strips.Count > 0)
-                    {
-                        Strips.RemoveAt(Strips.Count - 1);
-                    }
-                }
-
-                this.InitWatch();
-
+                ((IList)StripList).Remove(container.SelectedItem);
             }
-            catch (Exception ex)
-            {
-                // Failures are only written to debug output, so a failed delete leaves the list as
-                // it was at the point of failure.
-                System.Diagnostics.Debug.WriteLine(ex);
-            }
+
+            this.InitWatch();
         }
 
         private void ButtonCopy_Click(object sender, RoutedEventArgs e)
         {
-            if (LogicalTreeHelper.FindLogicalNode(this, "InputStripView") == null)
-                return;
+            var strip = container.SelectedItem;
+            if (strip != null)
+            {
+                // The strip is copied as XML text, so a paste deserialises a new, separate strip
+                // instead of sharing the copied one.
+                var serializer = new XmlSerializer(strip.GetType());
+                var writer = new StringWriter();
+                serializer.Serialize(writer, strip);
 
-            // The array is sized by sectionCount; index 0 is passed for the input-side container
-            // and 1 for any other parent name.
-            SectionView[] sDatas = new SectionView[((Config)config).sectionCount];
-
-            StackPanel stackPanel = this.Parent as StackPanel;
-            ((SectionViewDataSet)config.sectionViews).CopyData(sDatas, stackPanel.Name == "StripContainerViewForInput" ? 0 : 1);
+                copiedStrip = writer.ToString();
+            }
+            else
+            {
+                copiedStrip = string.Empty;
+            }
         }
 
         private void ButtonPaste_Click(object sender, RoutedEventArgs e)
         {
-            // Paste picks side 0 when this view sits directly under the main UI's input container,
-            // otherwise side 1.
-            SectionView[] sDatas = ((SectionViewDataSet)config.sectionViews).PasteData(Parent == MainUI.Instance.StripContainerViewForInput ? 0 : 1); int count = sDatas.Length;
-
-            // Adds or deletes one strip per pass until sectionCount equals the pasted length. The
-            // loop ends only if those handlers change sectionCount; if they do not, it never
-            // exits.
-            while (((Config)config).sectionCount != count)
+            // An empty string marks "nothing copied". A copied strip of the other kind (an input
+            // strip pasted among outputs) is not readable by this container's serializer and is
+            // left alone.
+            if (copiedStrip != string.Empty)
             {
-                if (((Config)config).sectionCount < count)
+                var serializer = new XmlSerializer(StripList is FiltersCollection<InputStrip> ? typeof(InputStrip) : typeof(OutputStrip));
+                var reader = XmlReader.Create(new StringReader(copiedStrip));
+                if (serializer.CanDeserialize(reader))
                 {
-                    ButtonAdd_Click(null, null);
-                }
-                else if (((Config)config).sectionCount > count)
-                {
-                    ButtonDelete_Click(null, null);
+                    var strip = serializer.Deserialize(reader);
+
+                    ((IList)StripList).Add(strip);
+                    container.SelectedItem = strip;
                 }
             }
         }
         #endregion
 
         #region Focus Setting
+        /// <summary>
+        /// A strip's own controls take the click, so the strip is selected when focus enters it;
+        /// Delete and Copy act on that selection.
+        /// </summary>
         private void InputStripView_GotFocus(object sender, RoutedEventArgs e)
         {
-            if (config.noteControl != null)
-                config.noteControl.current = config.sectionCount == 0 ? "" : config.sectionViews[0].sectionTypeString();
+            container.SelectedItem = ((FrameworkElement)sender).DataContext;
         }
 
         private void OutputStripView_GotFocus(object sender, RoutedEventArgs e)
         {
-            if (config.noteControl != null)
-                config.noteControl.current = config.sectionCount == 0 ? "" : config.sectionViews[0].sectionTypeString();
+            container.SelectedItem = ((FrameworkElement)sender).DataContext;
         }
 
         private void container_MouseDown(object sender, MouseButtonEventArgs e)
@@ -221,10 +210,17 @@ namespace Numerics
         private ListBoxItem itemInBeingDragged, previousselectitem;
         private object MousetargetItem;
 
+        /// <summary>
+        /// Only a press on a strip's drag handle picks the strip to drag, so sliders and boxes
+        /// inside a strip keep their own mouse handling.
+        /// </summary>
         private void container_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            ListBox listbox = ((InputStripView)LogicalTreeHelper.FindLogicalNode(this, "InputStripView")).listBox;
+            ListBox listbox = container;
             container_PreviewDragStartPoint = e.GetPosition(listbox);
+
+            var src = (DependencyObject)e.OriginalSource;
+            itemInBeingDragged = IsInDragHandle(src) ? FindAncestor<ListBoxItem>(src) : null;
         }
 
         private void container_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
@@ -232,19 +228,24 @@ namespace Numerics
             my_click_method();
 
             isChecked = false;
+            this.itemInBeingDragged = null;
             this.MousetargetItem = null;
             this.previousselectitem = null;
         }
 
         private void container_PreviewMouseMove(object sender, System.Windows.Input.MouseEventArgs e)
         {
-            ListBox listBox = ((InputStripView)LogicalTreeHelper.FindLogicalNode(this, "InputStripView")).listBox;
-            Point position = e.GetPosition(listBox);
+            if (itemInBeingDragged == null)
+                return;
 
-            // The first move past a fifth of sectionViewWidth only scrolls and sets isChecked, so
-            // the drag test below cannot run on that same event. Example: width 200 gives a 40
-            // pixel threshold.
-            if ((isChecked == false) && (Math.Abs(position.X - container_PreviewDragStartPoint.X) > ((Config)config).sectionViewWidth / 5))
+            ListBox listBox = container;
+            Point position = e.GetPosition(listBox);
+            double sectionViewWidth = itemInBeingDragged.ActualWidth;
+
+            // The first move past a fifth of the dragged strip's width only scrolls and sets
+            // isChecked, so the drag test below cannot run on that same event. Example: width 200
+            // gives a 40 pixel threshold.
+            if ((isChecked == false) && (Math.Abs(position.X - container_PreviewDragStartPoint.X) > sectionViewWidth / 5))
             {
                 ScrollViewer viewer = GetScrollViewer(this);
                 viewer.ScrollToHorizontalOffset(position.X);
@@ -269,30 +270,53 @@ namespace Numerics
                 }
             }
 
-            // A drag starts once either button is held and the pointer passes half of
-            // sectionViewWidth. The +40 shifts the horizontal test, so with width 200 it fires at
+            // A drag starts once either button is held and the pointer passes half of the strip's
+            // width. The +40 shifts the horizontal test, so with width 200 it fires at
             // more than 60 pixels left or 140 right of the start.
-            if (((e.LeftButton == System.Windows.Input.MouseButtonState.Pressed) || (e.RightButton == System.Windows.Input.MouseButtonState.Pressed)) && ((Math.Abs(position.X - container_PreviewDragStartPoint.X + 40) > ((Config)config).sectionViewWidth / 2) || (Math.Abs(position.Y - container_PreviewDragStartPoint.Y) > ((Config)config).sectionViewWidth / 2)))
+            if (((e.LeftButton == System.Windows.Input.MouseButtonState.Pressed) || (e.RightButton == System.Windows.Input.MouseButtonState.Pressed)) && ((Math.Abs(position.X - container_PreviewDragStartPoint.X + 40) > sectionViewWidth / 2) || (Math.Abs(position.Y - container_PreviewDragStartPoint.Y) > sectionViewWidth / 2)))
             {
                 DataObject dragData = new DataObject("myFormat", this);
                 // DoDragDrop blocks until the drop finishes; marking the event handled keeps the
                 // ListBox from treating this move as a selection drag.
                 DragDrop.DoDragDrop(this, dragData, DragDropEffects.Move);
                 e.Handled = true;
+
+                // The drag loop takes the button release, so the next press starts afresh.
+                isChecked = false;
+                itemInBeingDragged = null;
             }
         }
 
+        /// <summary>
+        /// Only a strip dragged from this same container can be dropped here.
+        /// </summary>
         private void container_DragOver(object sender, DragEventArgs e)
         {
+            e.Effects = e.Data.GetData("myFormat") == this ? DragDropEffects.Move : DragDropEffects.None;
+            e.Handled = true;
         }
 
         private void container_Drop(object sender, DragEventArgs e)
         {
+            if (e.Data.GetData("myFormat") == this && itemInBeingDragged != null)
+            {
+                Point position = e.GetPosition(container);
+                ListBoxItem targetItem = GetItemIndex(container, position);
+
+                var inputStrips = StripList as FiltersCollection<InputStrip>;
+                if (inputStrips != null)
+                {
+                    SwapElement(container, inputStrips, (InputStrip)itemInBeingDragged.DataContext, targetItem, position);
+                }
+                else
+                {
+                    SwapElement(container, (ObservableCollection<OutputStrip>)StripList, (OutputStrip)itemInBeingDragged.DataContext, targetItem, position);
+                }
+            }
         }
 
         /// <summary>
-        /// Moves the dragged item to the slot under the pointer. Index 0 is never moved or
-        /// targeted.
+        /// Moves the dragged item to the slot under the pointer.
         /// </summary>
         private void SwapElement<TVehicle>(ListBox listBox, ObservableCollection<TVehicle> vehicleCollection, TVehicle draggedVehicle, ListBoxItem draggedItem,
         Point currentPosition)
@@ -310,8 +334,8 @@ namespace Numerics
                 return;
             }
 
-            // Both indexes must be at least 1 and differ; otherwise nothing moves.
-            if ((oldIndex >= 1) && (newIndex >= 1) && (oldIndex != newIndex))
+            // Both indexes must be in the list and differ; otherwise nothing moves.
+            if ((oldIndex >= 0) && (newIndex >= 0) && (oldIndex != newIndex))
             {
                 Point intersection = draggedItem.TransformToAncestor(listBox).
                     Transform(new Point(0, 0));
@@ -342,8 +366,8 @@ namespace Numerics
                     }
                 }
 
-                // Clamps to 1..Count-1. Example: Count 5 and computed 6 gives 4.
-                shiftIndex = Math.Max(1, Math.Min(shiftIndex, vehicleCollection.Count - 1));
+                // Clamps to 0..Count-1. Example: Count 5 and computed 5 gives 4.
+                shiftIndex = Math.Max(0, Math.Min(shiftIndex, vehicleCollection.Count - 1));
 
                 if (shiftIndex != oldIndex)
                 {
@@ -370,30 +394,24 @@ namespace Numerics
 
         #region Find Visual Tree Parent and Child
         /// <summary>
-        /// Depth-first search of the logical tree that returns the first node whose type is exactly
-        /// ScrollViewer, so a subclass is not matched; null if none is found.
+        /// Depth-first search of the visual tree, where the list's templated ScrollViewer lives,
+        /// that returns the first ScrollViewer found; null if none is found.
         /// </summary>
         private static ScrollViewer GetScrollViewer(DependencyObject root)
         {
-            foreach (var child in LogicalTreeHelper.GetChildren(root))
+            if (root == null)
+                return null;
+            var scrollViewer = root as ScrollViewer;
+            if (scrollViewer != null)
+                return scrollViewer;
+            var children = VisualTreeHelper.GetChildrenCount(root);
+            for (var i = 0; i < children; ++i)
             {
-                var obj = child as DependencyObject;
-
-                if (obj != null)
-                {
-                    if (obj.GetType() == typeof(ScrollViewer))
-                    {
-                        return (ScrollViewer)obj;
-                    }
-
-                    var recursionResult = GetScrollViewer(obj);
-                    if (recursionResult != null)
-                    {
-                        return recursionResult;
-                    }
-                }
+                var child = VisualTreeHelper.GetChild(root, i);
+                var result = GetScrollViewer(child);
+                if (result != null)
+                    return result;
             }
-
             return null;
         }
 
@@ -409,13 +427,34 @@ namespace Numerics
                 return null;
             }
 
-            var item = VisualTreeHelpers.FindAncestor<ListBoxItem>((DependencyObject)hitTestResult.VisualHit);
+            var item = FindAncestor<ListBoxItem>((DependencyObject)hitTestResult.VisualHit);
             return item;
         }
 
+        /// <summary>
+        /// Content elements such as Run have no visual parent, so they are walked through their
+        /// content or logical parent instead.
+        /// </summary>
         private static DependencyObject GetParentObject(DependencyObject child)
         {
-            return Utils.GetParentObject(child);
+            if (child == null)
+                return null;
+
+            var content = child as ContentElement;
+            if (content != null)
+            {
+                var parent = ContentOperations.GetParent(content);
+                if (parent != null)
+                    return parent;
+
+                var fce = content as FrameworkContentElement;
+                return fce != null ? fce.Parent : null;
+            }
+
+            if (child is Visual || child is System.Windows.Media.Media3D.Visual3D)
+                return VisualTreeHelper.GetParent(child);
+
+            return LogicalTreeHelper.GetParent(child);
         }
 
         /// <summary>
@@ -432,6 +471,22 @@ namespace Numerics
                 current = GetParentObject(current);
             }
             return null;
+        }
+
+        /// <summary>
+        /// Drags start only from an element tagged "DragHandle" or from inside one.
+        /// </summary>
+        private static Boolean IsInDragHandle(DependencyObject current)
+        {
+            while (current != null)
+            {
+                var conductor = current as FrameworkElement;
+                if (conductor != null && object.Equals(conductor.Tag, "DragHandle"))
+                    return true;
+
+                current = GetParentObject(current);
+            }
+            return false;
         }
 
         private static bool isCrearChildren(DependencyObject parent)

@@ -23,6 +23,18 @@ namespace Numerics
         }
 
         /// <summary>
+        /// The colour goes through a copy passed by ref and is written back so the strip's setter
+        /// runs.
+        /// </summary>
+        private void ColorButton_Click(object sender, RoutedEventArgs e)
+        {
+            var c = DataContext as InputStrip;
+            System.Windows.Media.Color color = c.color;
+            ColorPicker.PickColor(ref color);
+            c.color = color;
+        }
+
+        /// <summary>
         /// A double-click resets gain to 0 dB.
         /// </summary>
         private void GainSlider_MouseDoubleClick(object sender, MouseButtonEventArgs e)
