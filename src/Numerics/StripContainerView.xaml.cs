@@ -272,7 +272,7 @@ namespace Numerics
 
             // A drag starts once either button is held and the pointer passes half of the strip's
             // width. The +40 shifts the horizontal test, so with width 200 it fires at
-            // more than 60 pixels left or 140 right of the start.
+            // more than 60 pixels right or 140 left of the start.
             if (((e.LeftButton == System.Windows.Input.MouseButtonState.Pressed) || (e.RightButton == System.Windows.Input.MouseButtonState.Pressed)) && ((Math.Abs(position.X - container_PreviewDragStartPoint.X + 40) > sectionViewWidth / 2) || (Math.Abs(position.Y - container_PreviewDragStartPoint.Y) > sectionViewWidth / 2)))
             {
                 DataObject dragData = new DataObject("myFormat", this);
