@@ -2,18 +2,15 @@ namespace Numerics {
     using Fenvitro.Briverel.Models;
     using System;
     using System.Collections.Generic;
+    using System.Globalization;
     using System.Windows;
     using System.Windows.Controls;
     
-    internal sealed class BiquadExportWindow : System.Windows.Window, System.ComponentModel.INotifyPropertyChanged, System.Windows.Markup.IComponentConnector {
+    internal sealed partial class BiquadExportWindow : System.Windows.Window, System.ComponentModel.INotifyPropertyChanged {
         
         private static int staticAppVersion = ResourceBlob.ReadInt32(847);
         
         private static int staticAppIsNotDemo = ResourceBlob.ReadInt32(851);
-        
-        internal BiquadExportWindow ExportBiquadWindowName;
-        
-        internal System.Windows.Controls.Border borderUserPreferences;
         
         private string windowTitle;
         
@@ -30,8 +27,6 @@ namespace Numerics {
         private EqFilter eqFilter;
         
         private System.ComponentModel.PropertyChangedEventHandler propertyChanged;
-        
-        private bool _contentLoaded;
         
         private bool _flag;
         
@@ -51,144 +46,229 @@ namespace Numerics {
             this.InitializeComponent();
         }
         
+        /// <summary>
+        /// The export text, built from the enabled stages of the EQ in the chosen format (0: blocks
+        /// "biquadN," "b0=…," …; 1: rows b0 b1 b2 a1 a2; 2: rows b0 b1 b2 a0 a1 a2 with a0 = 1),
+        /// padded with unity sections up to numberOfBiquads. The comments are "#" lines, the first
+        /// giving the sampling rate. The text box shows it read-only, so the setter stores nothing.
+        /// </summary>
         public string text {
             get {
-                return Resonance.Instance.Invoke(this);
+                // Each section with the comment line of its stage; the stages' own sections are
+                // only read (an import's are its stored ones).
+                List<IIRFilter.ImportedBiquad> sections = new List<IIRFilter.ImportedBiquad>();
+                List<string> comments = new List<string>();
+                int stage = 0;
+                foreach (IIRFilter filter in this.eqFilter.iirFilters) {
+                    if (!filter.isEnabled) {
+                        continue;
+                    }
+                    stage++;
+                    string comment = filter.type == IIRFilter.Type.Imported
+                        ? "# Stage " + stage + ": " + filter.importedName + " (imported at " + filter.importedBiquads.sampleRate + " Hz)"
+                        : "# Stage " + stage + ": " + filter.type + ", " + filter.frequency.ToString("0.##", CultureInfo.InvariantCulture) + " Hz, Q " + filter.q.ToString("0.###", CultureInfo.InvariantCulture) + ", " + filter.peak.ToString("0.##", CultureInfo.InvariantCulture) + " dB";
+                    foreach (IIRFilter.ImportedBiquad section in filter.GetBiquadCoefficients(this._samplingRate)) {
+                        sections.Add(section);
+                        comments.Add(comment);
+                    }
+                }
+                while (sections.Count < this._numberOfBiquads) {
+                    sections.Add(new IIRFilter.ImportedBiquad() { b0 = 1 });
+                    comments.Add("# Unity section (padding)");
+                }
+                System.Text.StringBuilder builder = new System.Text.StringBuilder();
+                if (this._addComments) {
+                    builder.AppendLine("# Sample rate: " + this._samplingRate + " Hz");
+                    if (this.GetIndex() == 1) {
+                        builder.AppendLine("# b0 b1 b2 a1 a2");
+                    }
+                    else if (this.GetIndex() == 2) {
+                        builder.AppendLine("# b0 b1 b2 a0 a1 a2");
+                    }
+                    if (this._invertA1A2) {
+                        builder.AppendLine("# a1 and a2 inverted");
+                    }
+                }
+                for (int i = 0; i < sections.Count; i++) {
+                    if (this._addComments && (i == 0 || comments[i] != comments[i - 1])) {
+                        builder.AppendLine(comments[i]);
+                    }
+                    string b0 = sections[i].b0.ToString("R", CultureInfo.InvariantCulture);
+                    string b1 = sections[i].b1.ToString("R", CultureInfo.InvariantCulture);
+                    string b2 = sections[i].b2.ToString("R", CultureInfo.InvariantCulture);
+                    string a1 = (this._invertA1A2 ? -sections[i].a1 : sections[i].a1).ToString("R", CultureInfo.InvariantCulture);
+                    string a2 = (this._invertA1A2 ? -sections[i].a2 : sections[i].a2).ToString("R", CultureInfo.InvariantCulture);
+                    if (this.GetIndex() == 0) {
+                        builder.AppendLine("biquad" + (i + 1) + ",");
+                        builder.AppendLine("b0=" + b0 + ",");
+                        builder.AppendLine("b1=" + b1 + ",");
+                        builder.AppendLine("b2=" + b2 + ",");
+                        builder.AppendLine("a1=" + a1 + ",");
+                        builder.AppendLine("a2=" + a2 + (i + 1 < sections.Count ? "," : ""));
+                    }
+                    else if (this.GetIndex() == 1) {
+                        builder.AppendLine(b0 + "\t" + b1 + "\t" + b2 + "\t" + a1 + "\t" + a2);
+                    }
+                    else {
+                        builder.AppendLine(b0 + "\t" + b1 + "\t" + b2 + "\t1\t" + a1 + "\t" + a2);
+                    }
+                }
+                return builder.ToString();
             }
             set {
-                InstanceHolder100.Instance.Invoke(this, value);
             }
         }
         
         public int numberOfBiquads {
             get {
-                return InstanceHolder02.Instance.Invoke(this);
+                return this._numberOfBiquads;
             }
             set {
-                InstanceHolder33.Instance.Invoke(this, value);
+                if (this.SetProperty(ref this._numberOfBiquads, value, "numberOfBiquads")) {
+                    this.OnPropertyChanged("text");
+                }
             }
         }
         
         public int samplingRate {
             get {
-                return BitmapLoader.Instance.Invoke(this);
+                return this._samplingRate;
             }
             set {
-                InstanceHolder66.Instance.Invoke(this, value);
+                if (this.SetProperty(ref this._samplingRate, value, "samplingRate")) {
+                    this.OnPropertyChanged("text");
+                }
             }
         }
         
         public bool addComments {
             get {
-                return KeyboardShortcuts.Instance.Invoke(this);
+                return this._addComments;
             }
             set {
-                InstanceHolder46.Instance.Invoke(this, value);
+                if (this.SetProperty(ref this._addComments, value, "addComments")) {
+                    this.OnPropertyChanged("text");
+                }
             }
         }
         
         public bool invertA1A2 {
             get {
-                return InstanceHolder32.Instance.Invoke(this);
+                return this._invertA1A2;
             }
             set {
-                InstanceHolder52.Instance.Invoke(this, value);
+                if (this.SetProperty(ref this._invertA1A2, value, "invertA1A2")) {
+                    this.OnPropertyChanged("text");
+                }
             }
         }
         
         public int exportFormatIndex {
             get {
-                return InstanceHolder76.Instance.Invoke(this);
+                return this._exportFormatIndex;
             }
             set {
-                InstanceHolder14.Instance.Invoke(this, value);
+                if (this.SetProperty(ref this._exportFormatIndex, value, "exportFormatIndex")) {
+                    this.OnPropertyChanged("text");
+                }
             }
         }
         
+        /// <summary>
+        /// False in demo mode: the window's content (settings, text and buttons) is disabled.
+        /// </summary>
         public bool isEnabled {
             get {
-                return InstanceHolder13.Instance.Invoke(this);
+                return this._flag;
             }
             set {
-                Hinge.Instance.Invoke(this, value);
+                this.SetProperty(ref this._flag, value, "isEnabled");
             }
-        }
-        
-        [System.Diagnostics.DebuggerStepThroughAttribute()]
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent() {
-            UpdateChecker.Instance.Invoke(this);
         }
         
         [System.Diagnostics.DebuggerStepThroughAttribute()]
         [System.Diagnostics.DebuggerNonUserCodeAttribute()]
         private void ButtonCopyToClipboard_Click(object sender, System.Windows.RoutedEventArgs e) {
-            TrayIcon.Instance.Invoke(this, sender, e);
+            Clipboard.SetText(this.text);
         }
         
         [System.Diagnostics.DebuggerStepThroughAttribute()]
         [System.Diagnostics.DebuggerNonUserCodeAttribute()]
         private void ButtonSaveAs_Click(object sender, System.Windows.RoutedEventArgs e) {
-            InstanceHolder98.Instance.Invoke(this, sender, e);
+            Microsoft.Win32.SaveFileDialog dlg = new Microsoft.Win32.SaveFileDialog();
+            dlg.FileName = "biquads";
+            dlg.DefaultExt = ".txt";
+            dlg.Filter = "Biquad coefficients |*.txt|All files |*.*";
+            if (dlg.ShowDialog() == true) {
+                System.IO.File.WriteAllText(dlg.FileName, this.text);
+            }
         }
         
+        /// <summary>
+        /// The licence mode: 2 is full; otherwise (demo) the window is disabled.
+        /// </summary>
         [System.Diagnostics.DebuggerStepThroughAttribute()]
         [System.Diagnostics.DebuggerNonUserCodeAttribute()]
         private int GetMode() {
-            return FontRegistry.Instance.Invoke(this);
+            return LicenseScope.Mode;
         }
         
+        /// <summary>
+        /// The chosen export format: 0 blocks, 1 rows of 5, 2 rows of 6.
+        /// </summary>
         [System.Diagnostics.DebuggerStepThroughAttribute()]
         [System.Diagnostics.DebuggerNonUserCodeAttribute()]
         private int GetIndex() {
-            return InstanceHolder43.Instance.Invoke(this);
-        }
-        
-        [System.Diagnostics.DebuggerStepThroughAttribute()]
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        internal System.Delegate _CreateDelegate(System.Type delegateType, string handler) {
-            return InstanceHolder62.Instance.Invoke(this, delegateType, handler);
-        }
-        
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.Diagnostics.DebuggerStepThroughAttribute()]
-        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target) {
-            Amplitude.Instance.Invoke(this, connectionId, target);
+            return this._exportFormatIndex;
         }
         
         public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged {
             [System.Diagnostics.DebuggerStepThroughAttribute()]
             [System.Diagnostics.DebuggerNonUserCodeAttribute()]
             add {
-                TreeBuilder.Instance.Invoke(this, value);
+                this.propertyChanged += value;
             }
             [System.Diagnostics.DebuggerStepThroughAttribute()]
             [System.Diagnostics.DebuggerNonUserCodeAttribute()]
             remove {
-                InstanceHolder95.Instance.Invoke(this, value);
+                this.propertyChanged -= value;
             }
         }
         
+        /// <summary>
+        /// The window opens as wide as its content; after that its width no longer follows the
+        /// longest line of the text when the settings change.
+        /// </summary>
         [System.Diagnostics.DebuggerStepThroughAttribute()]
         [System.Diagnostics.DebuggerNonUserCodeAttribute()]
         private void ExportBiquadWindowName_ContentRendered(object sender, System.EventArgs e) {
-            InstanceHolder47.Instance.Invoke(this, sender, e);
+            this.SizeToContent = SizeToContent.Manual;
         }
         
+        /// <summary>
+        /// Exports at the EQ's sampling rate (48000 Hz while it has none), as many biquads as its
+        /// enabled stages give, in the first format.
+        /// </summary>
         [System.Diagnostics.DebuggerStepThroughAttribute()]
         [System.Diagnostics.DebuggerNonUserCodeAttribute()]
         private void InitializeSettings() {
-            Washer.Instance.Invoke(this);
+            this._samplingRate = this.eqFilter.sampleRate > 0 ? this.eqFilter.sampleRate : 48000;
+            this._numberOfBiquads = 0;
+            foreach (IIRFilter filter in this.eqFilter.iirFilters) {
+                if (filter.isEnabled) {
+                    this._numberOfBiquads += filter.GetBiquadCoefficients(this._samplingRate).Count;
+                }
+            }
+            this._exportFormatIndex = 0;
         }
         
         [System.Diagnostics.DebuggerStepThroughAttribute()]
         [System.Diagnostics.DebuggerNonUserCodeAttribute()]
         protected void OnPropertyChanged(string propertyName) {
-            InstanceHolder54.Instance.Invoke(this, propertyName);
+            System.ComponentModel.PropertyChangedEventHandler handler = this.propertyChanged;
+            if (handler != null) {
+                handler(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+            }
         }
         
         [System.Diagnostics.DebuggerStepThroughAttribute()]
@@ -203,31 +283,13 @@ namespace Numerics {
         }
     }
     
-    internal sealed class ExportSettingsWindow : System.Windows.Window, System.ComponentModel.INotifyPropertyChanged, System.Windows.Markup.IComponentConnector {
+    internal sealed partial class ExportSettingsWindow : System.Windows.Window, System.ComponentModel.INotifyPropertyChanged {
         
         private int _customWidth;
         
         private int _customHeight;
         
-        private bool _contentLoaded;
-        
         private System.Windows.Size _size;
-        
-        internal ExportSettingsWindow rootWindow;
-        
-        internal System.Windows.Controls.RadioButton radioButtonCurrentSize;
-        
-        internal System.Windows.Controls.RadioButton radioButtonSmall;
-        
-        internal System.Windows.Controls.RadioButton radioButtonMedium;
-        
-        internal System.Windows.Controls.RadioButton radioButtonLarge;
-        
-        internal System.Windows.Controls.RadioButton radioButtonCustom;
-        
-        internal System.Windows.Controls.TextBox textBoxWidth;
-        
-        internal System.Windows.Controls.TextBox textBoxHeight;
         
         private ExportSettingsWindow.ExportCommand _command;
         
@@ -291,73 +353,6 @@ namespace Numerics {
         
         public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
         
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent() {
-            if (this._contentLoaded) {
-                return;
-            }
-            this._contentLoaded = true;
-            System.Uri resourceLocater = new System.Uri("/BRIVEREL;component/views/exportgraphicimagedialog.xaml", System.UriKind.Relative);
-            System.Windows.Application.LoadComponent(this, resourceLocater);
-        }
-        
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        internal System.Delegate _CreateDelegate(System.Type delegateType, string handler) {
-            return System.Delegate.CreateDelegate(delegateType, this, handler);
-        }
-        
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
-        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target) {
-            int command = connectionId;
-            if ((command == 1)) {
-                this.rootWindow = ((ExportSettingsWindow)(target));
-                return;
-            }
-            if ((command == 2)) {
-                this.radioButtonCurrentSize = ((System.Windows.Controls.RadioButton)(target));
-                return;
-            }
-            if ((command == 3)) {
-                this.radioButtonSmall = ((System.Windows.Controls.RadioButton)(target));
-                return;
-            }
-            if ((command == 4)) {
-                this.radioButtonMedium = ((System.Windows.Controls.RadioButton)(target));
-                return;
-            }
-            if ((command == 5)) {
-                this.radioButtonLarge = ((System.Windows.Controls.RadioButton)(target));
-                return;
-            }
-            if ((command == 6)) {
-                this.radioButtonCustom = ((System.Windows.Controls.RadioButton)(target));
-                return;
-            }
-            if ((command == 7)) {
-                this.textBoxWidth = ((System.Windows.Controls.TextBox)(target));
-                this.textBoxWidth.GotFocus += new System.Windows.RoutedEventHandler(this.WidthOrHeight_GotFocus);
-                return;
-            }
-            if ((command == 8)) {
-                this.textBoxHeight = ((System.Windows.Controls.TextBox)(target));
-                this.textBoxHeight.GotFocus += new System.Windows.RoutedEventHandler(this.WidthOrHeight_GotFocus);
-                return;
-            }
-            if ((command == 9)) {
-                ((System.Windows.Controls.Button)(target)).Click += new System.Windows.RoutedEventHandler(this.ButtonSaveAs_Click);
-                return;
-            }
-            if ((command == 10)) {
-                ((System.Windows.Controls.Button)(target)).Click += new System.Windows.RoutedEventHandler(this.ButtonCopyToClipboard_Click);
-                return;
-            }
-            this._contentLoaded = true;
-        }
-        
         protected void OnPropertyChanged(string propertyName) {
             System.ComponentModel.PropertyChangedEventHandler handler = this.PropertyChanged;
             if (handler != null) {
@@ -376,14 +371,14 @@ namespace Numerics {
         
         private void ButtonSaveAs_Click(object sender, System.Windows.RoutedEventArgs e) {
             if (this.ValidateSize()) {
-                this._command = ExportSettingsWindow.ExportCommand.SaveAs;
+                this._command = ExportSettingsWindow.ExportCommand.SaveImageCommand;
                 this.Close();
             }
         }
         
         private void ButtonCopyToClipboard_Click(object sender, System.Windows.RoutedEventArgs e) {
             if (this.ValidateSize()) {
-                this._command = ExportSettingsWindow.ExportCommand.CopyToClipboard;
+                this._command = ExportSettingsWindow.ExportCommand.CopyImageToClipboardCommand;
                 this.Close();
             }
         }
@@ -427,9 +422,9 @@ namespace Numerics {
             
             None = 0,
             
-            SaveAs = 1,
+            SaveImageCommand = 1,
             
-            CopyToClipboard = 2,
+            CopyImageToClipboardCommand = 2,
         }
     }
 }
