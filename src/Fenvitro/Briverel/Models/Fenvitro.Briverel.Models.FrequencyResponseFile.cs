@@ -382,6 +382,22 @@ namespace Fenvitro.Briverel.Models
             microphoneReponse = samples.ToArray();
         }
 
+        /// <summary>
+        /// Takes computed points in place of a file, phases included, so that SmoothedTransfer
+        /// smooths any transfer as a measured file is smoothed. Frequencies must be ascending and
+        /// not empty.
+        /// </summary>
+        internal void loadPoints(double[] frequencies, PolarComplex[] transfert)
+        {
+            microphoneReponse = new FrequencyPoint[frequencies.Length];
+            for (int i = 0; i < frequencies.Length; i++)
+            {
+                microphoneReponse[i].Frequency = frequencies[i];
+                microphoneReponse[i].Amplitude = transfert[i].amplitude;
+                microphoneReponse[i].Phase = transfert[i].phase;
+            }
+        }
+
 
         #endregion
 
