@@ -30,12 +30,22 @@ namespace Numerics
 			"SelectedFilter",
 			typeof(IFilter),
 			typeof(EqualizerView),
-			new PropertyMetadata(null)
+			new PropertyMetadata(null, SelectedFilter_OnValueChanged)
 		);
 		public IFilter SelectedFilter
 		{
 			get { return (IFilter)GetValue(SelectedFilterProperty); }
 			set { SetValue(SelectedFilterProperty, value); }
+		}
+
+		// The strip picked in the combo box is the one the config's EQ graphs show.
+		private static void SelectedFilter_OnValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+		{
+			var config = ((EqualizerView)d).DataContext as Config;
+			if (config != null)
+			{
+				config.graphicVMBase.selectedStrip = (IFilter)e.NewValue;
+			}
 		}
 
 		public EqualizerView()
@@ -584,7 +594,7 @@ namespace Numerics
 
 		private void IIRFilterView_GotFocus(object sender, RoutedEventArgs e)
 		{
-			iirListBox.SelectedItem = (sender as IirFilterView).DataContext;
+			iirListBox.SelectedItem = ((FrameworkElement)sender).DataContext;
 		}
 
 		private void ImportedBiquadsView_GotFocus(object sender, RoutedEventArgs e)

@@ -1543,12 +1543,14 @@ namespace Fenvitro.Briverel.Graphics
             {
                 if (_eqFilter != null)
                 {
+                    _eqFilter.OnIsDirty -= EqFilter_OnIsDirty;
                     iirFiltersDefaultView.CurrentChanged -= iirFiltersDefaultView_CurrentChanged;
                     iirFiltersDefaultView = null;
                 }
                 _eqFilter = value;
                 if (_eqFilter != null)
                 {
+                    _eqFilter.OnIsDirty += EqFilter_OnIsDirty;
                     iirFiltersDefaultView = (CollectionView)CollectionViewSource.GetDefaultView(_eqFilter.iirFilters);
                     iirFiltersDefaultView.CurrentChanged += iirFiltersDefaultView_CurrentChanged;
                 }
