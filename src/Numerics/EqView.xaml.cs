@@ -535,7 +535,7 @@ namespace Numerics
 		/// Content elements such as Run have no visual parent, so they are walked through their
 		/// content or logical parent instead.
 		/// </summary>
-		private static DependencyObject GetParentObject(DependencyObject child)
+		internal static DependencyObject GetParentObject(DependencyObject child)
 		{
 			if (child == null)
 				return null;

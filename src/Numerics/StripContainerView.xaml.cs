@@ -432,32 +432,6 @@ namespace Numerics
         }
 
         /// <summary>
-        /// Content elements such as Run have no visual parent, so they are walked through their
-        /// content or logical parent instead.
-        /// </summary>
-        private static DependencyObject GetParentObject(DependencyObject child)
-        {
-            if (child == null)
-                return null;
-
-            var content = child as ContentElement;
-            if (content != null)
-            {
-                var parent = ContentOperations.GetParent(content);
-                if (parent != null)
-                    return parent;
-
-                var fce = content as FrameworkContentElement;
-                return fce != null ? fce.Parent : null;
-            }
-
-            if (child is Visual || child is System.Windows.Media.Media3D.Visual3D)
-                return VisualTreeHelper.GetParent(child);
-
-            return LogicalTreeHelper.GetParent(child);
-        }
-
-        /// <summary>
         /// Walks up the parents until a T is found; null when the root is passed without a match.
         /// </summary>
         private static T FindAncestor<T>(DependencyObject current) where T : DependencyObject
@@ -468,7 +442,7 @@ namespace Numerics
                 {
                     return (T)current;
                 }
-                current = GetParentObject(current);
+                current = EqualizerView.GetParentObject(current);
             }
             return null;
         }
@@ -484,7 +458,7 @@ namespace Numerics
                 if (conductor != null && object.Equals(conductor.Tag, "DragHandle"))
                     return true;
 
-                current = GetParentObject(current);
+                current = EqualizerView.GetParentObject(current);
             }
             return false;
         }
