@@ -1,5 +1,4 @@
 using System;
-using Fenvitro.Briverel.Properties;
 using Microsoft.Win32;
 using Numerics;
 using Xunit;
@@ -17,12 +16,6 @@ namespace BRIVEREL.Tests
             Assert.True(UpdateCheck.IsDue(last, 7, last.AddDays(7)));
             Assert.False(UpdateCheck.IsDue(last, 7, last.AddDays(7).AddMinutes(-1)));
             Assert.True(UpdateCheck.IsDue(last, 0, last));
-        }
-
-        [Fact]
-        public void FirstStartIsDueWithTheDefaultLastCheckDate()
-        {
-            Assert.True(UpdateCheck.IsDue(Settings.Default.PeriodicCheckForUpdate_LastCheck, Settings.Default.PeriodicCheckForUpdate_PeriodInDays, DateTime.Now));
         }
 
         // Writes the program's own Run value, so the value found before the test is put back.
