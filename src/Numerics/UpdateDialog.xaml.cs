@@ -16,11 +16,13 @@ namespace Numerics
         public enum UpdateChoice { Go, Later, Never, Cancel };
 
         /// <summary>
-        /// Plain auto-properties that raise no change notification, so the caller sets them before
-        /// the dialog is shown.
+        /// The caller sets the versions after the constructor; the change notification updates the
+        /// bound text.
         /// </summary>
-        public string currentVersion { get; set; }
-        public string latestVersion { get; set; }
+        public string currentVersion { get { return _currentVersion; } set { SetProperty(ref _currentVersion, value, "currentVersion"); } }
+        private string _currentVersion;
+        public string latestVersion { get { return _latestVersion; } set { SetProperty(ref _latestVersion, value, "latestVersion"); } }
+        private string _latestVersion;
         public UpdateChoice result { get; set; }
 
         public event PropertyChangedEventHandler PropertyChanged;
