@@ -496,7 +496,7 @@ namespace Numerics
 		}
 
 		// Find ScrollViewer recursively on a UI element.
-		private static ScrollViewer GetScrollViewer(DependencyObject root)
+		internal static ScrollViewer GetScrollViewer(DependencyObject root)
 		{
 			if (root == null)
 				return null;

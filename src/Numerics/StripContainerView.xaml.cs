@@ -247,7 +247,7 @@ namespace Numerics
             // gives a 40 pixel threshold.
             if ((isChecked == false) && (Math.Abs(position.X - container_PreviewDragStartPoint.X) > sectionViewWidth / 5))
             {
-                ScrollViewer viewer = GetScrollViewer(this);
+                ScrollViewer viewer = EqualizerView.GetScrollViewer(this);
                 viewer.ScrollToHorizontalOffset(position.X);
 
                 isChecked = true;
@@ -260,12 +260,12 @@ namespace Numerics
             {
                 if (position.X > listBox.ActualWidth - 10)
                 {
-                    ScrollViewer viewer = GetScrollViewer(this);
+                    ScrollViewer viewer = EqualizerView.GetScrollViewer(this);
                     viewer.ScrollToHorizontalOffset(position.X);
                 }
                 else if (position.X < container_PreviewDragStartPoint.X - 10)
                 {
-                    ScrollViewer viewer = GetScrollViewer(this);
+                    ScrollViewer viewer = EqualizerView.GetScrollViewer(this);
                     viewer.ScrollToHorizontalOffset(position.X);
                 }
             }
@@ -393,28 +393,6 @@ namespace Numerics
         #endregion
 
         #region Find Visual Tree Parent and Child
-        /// <summary>
-        /// Depth-first search of the visual tree, where the list's templated ScrollViewer lives,
-        /// that returns the first ScrollViewer found; null if none is found.
-        /// </summary>
-        private static ScrollViewer GetScrollViewer(DependencyObject root)
-        {
-            if (root == null)
-                return null;
-            var scrollViewer = root as ScrollViewer;
-            if (scrollViewer != null)
-                return scrollViewer;
-            var children = VisualTreeHelper.GetChildrenCount(root);
-            for (var i = 0; i < children; ++i)
-            {
-                var child = VisualTreeHelper.GetChild(root, i);
-                var result = GetScrollViewer(child);
-                if (result != null)
-                    return result;
-            }
-            return null;
-        }
-
         /// <summary>
         /// Returns the ListBoxItem containing the visual hit at position, or null when nothing is
         /// hit.
