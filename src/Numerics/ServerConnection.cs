@@ -31,8 +31,11 @@ namespace Numerics {
             public IntPtr buffer1;
         }
 
-        private readonly AsioDriverExt driverExt;
-        private readonly AsioDriver driver;
+        private readonly string name;
+        private AsioDriverExt driverExt;
+        private AsioDriver driver;
+        // Set by the driver's reset request: the next Initialize opens the driver again.
+        private volatile bool resetRequested;
         private readonly DriverCapabilities capabilities = new DriverCapabilities();
         private readonly List<IStreamProcessor> processors = new List<IStreamProcessor>();
         private readonly object processorsLock = new object();
@@ -49,20 +52,30 @@ namespace Numerics {
         private bool running;
 
         public ServerConnection(string name) {
-            driver = AsioDriver.GetAsioDriverByName(name);
-            driverExt = new AsioDriverExt(driver);
-            foreach (AsioChannelInfo info in driverExt.Capabilities.InputChannelInfos) {
-                capabilities.InputChannelInfos.Add(ToChannelInfo(info));
-            }
-            foreach (AsioChannelInfo info in driverExt.Capabilities.OutputChannelInfos) {
-                capabilities.OutputChannelInfos.Add(ToChannelInfo(info));
-            }
+            this.name = name;
+            Open();
             callbacks = new NAudio.Wave.Asio.AsioCallbacks {
                 pbufferSwitch = BufferSwitch,
                 psampleRateDidChange = rate => { },
                 pasioMessage = AsioMessage,
                 pbufferSwitchTimeInfo = (timeInfo, index, direct) => { BufferSwitch(index, direct); return IntPtr.Zero; }
             };
+        }
+
+        /// <summary>
+        /// Opens the driver by its name and reads its channels.
+        /// </summary>
+        private void Open() {
+            driver = AsioDriver.GetAsioDriverByName(name);
+            driverExt = new AsioDriverExt(driver);
+            capabilities.InputChannelInfos.Clear();
+            capabilities.OutputChannelInfos.Clear();
+            foreach (AsioChannelInfo info in driverExt.Capabilities.InputChannelInfos) {
+                capabilities.InputChannelInfos.Add(ToChannelInfo(info));
+            }
+            foreach (AsioChannelInfo info in driverExt.Capabilities.OutputChannelInfos) {
+                capabilities.OutputChannelInfos.Add(ToChannelInfo(info));
+            }
         }
 
         private static ChannelInfo ToChannelInfo(AsioChannelInfo info) {
@@ -82,8 +95,9 @@ namespace Numerics {
 
         /// <summary>
         /// Sets the sample rate and creates the driver buffers over every channel, of the requested
-        /// size within the driver's limits or, for 0, of its preferred size. Returns the size used.
-        /// While other processors are streaming, the running buffers are kept.
+        /// size brought onto the driver's grid within its limits or, for 0, of its preferred size.
+        /// Returns the size used. While other processors are streaming, the running buffers are
+        /// kept. After a reset request the driver is released and opened again first.
         /// </summary>
         public int Initialize(IStreamProcessor processor, int sampleRate, int requestedBufferSize) {
             lock (processorsLock) {
@@ -96,11 +110,27 @@ namespace Numerics {
                 driver.DisposeBuffers();
                 buffersCreated = false;
             }
+            if (resetRequested) {
+                resetRequested = false;
+                driver.ReleaseComAsioDriver();
+                Open();
+            }
             driverExt.SetSampleRate(sampleRate);
 
             int minSize, maxSize, preferredSize, granularity;
             driver.GetBufferSize(out minSize, out maxSize, out preferredSize, out granularity);
             bufferSize = requestedBufferSize > 0 ? Math.Min(Math.Max(requestedBufferSize, minSize), maxSize) : preferredSize;
+            // Granularity -1: powers of two only; a positive one: steps from minSize.
+            if (granularity == -1) {
+                int power = 1;
+                while (power * 2 <= bufferSize) {
+                    power *= 2;
+                }
+                bufferSize = Math.Max(power, minSize);
+            }
+            else if (granularity > 0) {
+                bufferSize = minSize + (bufferSize - minSize) / granularity * granularity;
+            }
 
             int inputs = capabilities.InputChannelInfos.Count;
             int outputs = capabilities.OutputChannelInfos.Count;
@@ -224,6 +254,7 @@ namespace Numerics {
                     return 2;
                 case AsioMessageSelector.kAsioResetRequest:
                     // The driver must not be stopped from its own callback: the UI thread does it.
+                    resetRequested = true;
                     System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(StreamingStopped));
                     return 1;
                 case AsioMessageSelector.kAsioResyncRequest:

@@ -14,13 +14,25 @@ namespace Fenvitro.Briverel.Models
     {
         private bool outputBufferRefIsProcessed;
         private List<IFilter> _parents = new List<IFilter>();
+        private int _number;
 
         public event EventHandler OnIsDirty;
 
         /// <summary>
         /// Output channel, -1 for none.
         /// </summary>
-        public int number { get; set; }
+        public int number
+        {
+            get { return _number; }
+            set
+            {
+                if (value != _number)
+                {
+                    _number = value;
+                    IsDirty();
+                }
+            }
+        }
 
         [XmlIgnore]
         public List<IFilter> parents { get { return _parents; } private set { ; } }
