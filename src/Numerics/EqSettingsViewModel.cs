@@ -50,7 +50,7 @@ namespace Numerics {
         /// The export text, built from the enabled stages of the EQ in the chosen format (0: blocks
         /// "biquadN," "b0=…," …; 1: rows b0 b1 b2 a1 a2; 2: rows b0 b1 b2 a0 a1 a2 with a0 = 1),
         /// padded with unity sections up to numberOfBiquads. The comments are "#" lines, the first
-        /// giving the sampling rate. The text box shows it read-only, so the setter stores nothing.
+        /// giving the sampling rate. The text box shows it read-only.
         /// </summary>
         public string text {
             get {
@@ -114,8 +114,6 @@ namespace Numerics {
                     }
                 }
                 return builder.ToString();
-            }
-            set {
             }
         }
         

@@ -575,7 +575,7 @@ namespace Numerics
 		}
 
 		// Logic to enforce that dragging only starts in designated drag handle regions of an UI element.
-		private static Boolean IsInDragHandle(DependencyObject current)
+		internal static Boolean IsInDragHandle(DependencyObject current)
 		{
 			while (current != null)
 			{

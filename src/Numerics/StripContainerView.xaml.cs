@@ -220,7 +220,7 @@ namespace Numerics
             container_PreviewDragStartPoint = e.GetPosition(listbox);
 
             var src = (DependencyObject)e.OriginalSource;
-            itemInBeingDragged = IsInDragHandle(src) ? FindAncestor<ListBoxItem>(src) : null;
+            itemInBeingDragged = EqualizerView.IsInDragHandle(src) ? FindAncestor<ListBoxItem>(src) : null;
         }
 
         private void container_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
@@ -428,19 +428,6 @@ namespace Numerics
         /// <summary>
         /// Drags start only from an element tagged "DragHandle" or from inside one.
         /// </summary>
-        private static Boolean IsInDragHandle(DependencyObject current)
-        {
-            while (current != null)
-            {
-                var conductor = current as FrameworkElement;
-                if (conductor != null && object.Equals(conductor.Tag, "DragHandle"))
-                    return true;
-
-                current = EqualizerView.GetParentObject(current);
-            }
-            return false;
-        }
-
         private static bool isCrearChildren(DependencyObject parent)
         {
             return ((FrameworkElement)parent).HasAnimatedProperties;

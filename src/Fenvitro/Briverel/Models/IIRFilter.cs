@@ -102,8 +102,7 @@ namespace Fenvitro.Briverel.Models
         private LockObject _lockObject;
         private FilterState.State _state;
 
-        private double ctrlMoveFrequency;
-        private double ctrlMovePeak;
+        private double ctrlMoveQ;
 
         private List<IFilter> _parents = new List<IFilter>();
 
@@ -215,6 +214,7 @@ namespace Fenvitro.Briverel.Models
                 {
                     _importedBiquads.name = value;
                     NotifyPropertyChanged("importedName");
+                    IsDirty();
                 }
             }
         }
@@ -487,7 +487,8 @@ namespace Fenvitro.Briverel.Models
                 for (int i = 0; i < s.Length; i++)
                 {
                     ImportedBiquad b = _importedBiquads.biquads[i];
-                    s[i].sampleRate = _importedBiquads.sampleRate;
+                    // Drawn at the rate the strip runs them at, the file's only until that is known.
+                    s[i].sampleRate = _sampleRate > 0 ? _sampleRate : _importedBiquads.sampleRate;
                     s[i].FeedforwardB0 = b.b0;
                     s[i].FeedforwardB1 = b.b1;
                     s[i].FeedforwardB2 = b.b2;
@@ -582,8 +583,7 @@ namespace Fenvitro.Briverel.Models
 
         public void StartCtrlMove()
         {
-            ctrlMoveFrequency = _frequency;
-            ctrlMovePeak = _peak;
+            ctrlMoveQ = _q;
         }
 
         public void StopCtrlMove()
@@ -592,13 +592,13 @@ namespace Fenvitro.Briverel.Models
         }
 
         /// <summary>
-        /// Fine move by the pixel offset from the drag start: 200 px per octave, 0.05 dB per
-        /// pixel (up is louder).
+        /// Q by the vertical pixel offset from the drag start: it doubles every 100 px up and
+        /// halves every 100 px down; frequency and gain stay. The first six types have a Q, the
+        /// others ignore the move.
         /// </summary>
         public void CtrlMove(Point point)
         {
-            frequency = ctrlMoveFrequency * Math.Pow(2, point.X / 200);
-            if (hasPeak) peak = ctrlMovePeak - point.Y * 0.05;
+            if (_type <= Type.AllPass) q = ctrlMoveQ * Math.Pow(2, -point.Y / 100);
         }
         #endregion
 
