@@ -40,8 +40,8 @@ namespace Numerics
         /// </summary>
         public FilterKind Filter;
         /// <summary>
-        /// The address of the online activation service. It belongs to the hidden licence
-        /// configuration, which this source does not contain, so nothing sets it.
+        /// The address of the online activation service; LicenseWindow sets it from the
+        /// WebSiteAddress setting.
         /// </summary>
         public string ServiceAddress;
 
@@ -140,15 +140,19 @@ namespace Numerics
         }
 
         /// <summary>
-        /// Checks a licence code for this machine and, when it passes, stores it as the licence.
+        /// Checks a licence code for this machine and, when it passes, stores it as the licence. A
+        /// refused code throws with the reason, and the stored licence is read back in its place.
         /// </summary>
-        public bool Activate(string code)
+        public void Activate(string code)
         {
             LicenseKey = code;
             if (Status != OptionFlags.None)
-                return false;
+            {
+                string reason = BuildStatusReport();
+                Reload();
+                throw new InvalidDataException("The licence code was refused. " + reason);
+            }
             WriteSlot(LicenceSlot, licenseData);
-            return true;
         }
 
         /// <summary>

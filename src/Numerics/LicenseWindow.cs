@@ -32,6 +32,7 @@ namespace Numerics
             _license.Identity = StringArrayConcat.Concat(cipher);
             _license.StorageName = StringTable.ReadString(166);
             _license.Filter = (FilterKind)ResourceBlob.ReadInt32(999);
+            _license.ServiceAddress = Fenvitro.Briverel.Properties.Settings.Default.WebSiteAddress;
 
             _license.Check();
             UpdateStatus();
@@ -40,6 +41,7 @@ namespace Numerics
 
             Closing += LicenseWindow_Closing;
             InitializeComponent();
+            buyLink.NavigateUri = new System.Uri(_license.ServiceAddress);
         }
 
         public string licenseCode
@@ -88,8 +90,6 @@ namespace Numerics
 
         private void ActivateOnlineButton_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            // The service address belongs to the hidden licence configuration, which this source
-            // does not contain.
             if (StringEscaper.IsNullOrEmpty(_license.ServiceAddress))
             {
                 licenseStatus = "No licence service is set: activate offline.";

@@ -220,11 +220,11 @@ namespace Numerics
         }
 
         /// <summary>
-        /// The source holds no address of the product's web page, so the command stays disabled.
+        /// Opens the product's web site, at the WebSiteAddress setting, in the browser.
         /// </summary>
-        private void Visit_CanExecute(object sender, CanExecuteRoutedEventArgs e)
+        private void Visit_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            e.CanExecute = false;
+            System.Diagnostics.Process.Start(Settings.Default.WebSiteAddress);
         }
 
         private void License_Executed(object sender, ExecutedRoutedEventArgs e)

@@ -85,7 +85,7 @@ namespace Numerics
             if (d.result == UpdateDialog.UpdateChoice.Go)
             {
                 deployment.Update();
-                System.Windows.Forms.Application.Restart();
+                App.RestartRequested = true;
                 Application.Current.Shutdown();
             }
         }

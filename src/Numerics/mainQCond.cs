@@ -6,6 +6,11 @@ namespace Numerics { public sealed partial class App : System.Windows.Applicatio
         private const string ChannelNameSuffix = ":SingleInstanceIPCChannel";
         private const string RemoteServiceName = "SingleInstanceApplicationService";
         private LicenseScope licenseScope;
+        /// <summary>
+        /// Set by the update: Main starts the new copy once this one has let go of the mutex and
+        /// the IPC channel.
+        /// </summary>
+        internal static bool RestartRequested;
 
         /// <summary>
         /// One copy runs: the first launch owns the named mutex and the IPC channel, a later one
@@ -29,6 +34,10 @@ namespace Numerics { public sealed partial class App : System.Windows.Applicatio
                 application.Run();
                 System.Runtime.Remoting.Channels.ChannelServices.UnregisterChannel(IpcChannelHolder.Channel);
                 MutexHolder.Mutex.ReleaseMutex();
+                MutexHolder.Mutex.Close();
+                if (RestartRequested) {
+                    System.Windows.Forms.Application.Restart();
+                }
             }
             else {
                 System.Runtime.Remoting.Channels.Ipc.IpcClientChannel client = new System.Runtime.Remoting.Channels.Ipc.IpcClientChannel();

@@ -129,5 +129,14 @@ namespace Fenvitro.Briverel.Properties {
                 this["PeriodicCheckForUpdate_LastCheck"] = value;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://127.0.0.1:8765/")]
+        public string WebSiteAddress {
+            get {
+                return ((string)(this["WebSiteAddress"]));
+            }
+        }
     }
 }

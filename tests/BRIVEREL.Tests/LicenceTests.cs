@@ -54,24 +54,36 @@ namespace BRIVEREL.Tests
         {
             string machine = Rights().machineCode();
             string code = Code(machine, DateTime.MaxValue);
-            Assert.True(Rights().Activate(code));
+            Rights().Activate(code);
             byte[] data = Convert.FromBase64String(code);
             foreach (int i in new[] { 0, 8, data.Length - 1 })
             {
                 byte[] altered = (byte[])data.Clone();
                 altered[i] ^= 1;
-                Assert.False(Rights().Activate(Convert.ToBase64String(altered)));
+                Assert.Throws<InvalidDataException>(() => Rights().Activate(Convert.ToBase64String(altered)));
             }
-            Assert.False(Rights().Activate(Code("00-11-22-33", DateTime.MaxValue)));
-            Assert.False(Rights().Activate(Code(machine, DateTime.Now.AddDays(-1))));
+            Assert.Throws<InvalidDataException>(() => Rights().Activate(Code("00-11-22-33", DateTime.MaxValue)));
+            Assert.Throws<InvalidDataException>(() => Rights().Activate(Code(machine, DateTime.Now.AddDays(-1))));
             Assert.True(Rights().Check());
+        }
+
+        [Fact]
+        public void RefusedCodeLeavesTheSameInstanceWithItsLicence()
+        {
+            AccessRights rights = Rights();
+            string code = Code(rights.machineCode(), DateTime.MaxValue);
+            rights.Activate(code);
+            Exception refused = Assert.Throws<InvalidDataException>(() => rights.Activate(Code("00-11-22-33", DateTime.MaxValue)));
+            Assert.Contains("another machine", refused.Message);
+            Assert.True(rights.IsSigned);
+            Assert.Equal(code, rights.LicenseKey);
         }
 
         [Fact]
         public void StoredLicenceIsReadBackUntilDeactivated()
         {
             string code = Code(Rights().machineCode(), DateTime.MaxValue);
-            Assert.True(Rights().Activate(code));
+            Rights().Activate(code);
             AccessRights rights = Rights();
             Assert.True(rights.Check());
             Assert.Equal(code, rights.LicenseKey);
