@@ -425,9 +425,6 @@ namespace Numerics
             return null;
         }
 
-        /// <summary>
-        /// Drags start only from an element tagged "DragHandle" or from inside one.
-        /// </summary>
         private static bool isCrearChildren(DependencyObject parent)
         {
             return ((FrameworkElement)parent).HasAnimatedProperties;
