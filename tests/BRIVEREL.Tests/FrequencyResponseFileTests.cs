@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using System.Xml.Serialization;
 using Fenvitro.Briverel.Models;
 using Xunit;
@@ -45,6 +47,24 @@ namespace BRIVEREL.Tests
             Assert.Equal(10.0, t[2].amplitude, 9);
             Assert.Equal(0.1, t[3].amplitude, 9);
             Assert.Equal(0.0, t[2].phase, 9);
+        }
+
+        [Fact]
+        public void ReadsDecimalPointsUnderACommaDecimalCulture()
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var t = Transfer(Load("100.5 0", "1000 20.5"), 100.5, 1000);
+
+                Assert.Equal(1.0, t[0].amplitude, 9);
+                Assert.Equal(Math.Pow(10, 20.5 / 20), t[1].amplitude, 9);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -66,6 +66,27 @@ namespace BRIVEREL.Tests
         }
 
         [Fact]
+        public void PaddedBigEndianInt32KeepsTheSampleInTheLowBits()
+        {
+            // Int32MSB16: -0.5 and 0.5 as 16-bit samples in big-endian 32-bit words.
+            GCHandle raw = GCHandle.Alloc(new byte[] { 0xFF, 0xFF, 0xC0, 0x00, 0x00, 0x00, 0x40, 0x00 }, GCHandleType.Pinned);
+            try
+            {
+                var inputs = new StreamInputBuffers(1, 2, AsioSampleType.Int32MSB16);
+                inputs.SetRawBuffers(new[] { raw.AddrOfPinnedObject() });
+                AssertClose(new[] { -0.5, 0.5 }, inputs[0].data);
+            }
+            finally
+            {
+                raw.Free();
+            }
+
+            var outputs = new StreamOutputBuffers(1, 2, AsioSampleType.Int32MSB16);
+            outputs.AddBuffer(0, Buffer(1.0, -0.5, 0.5));
+            Assert.Equal(new byte[] { 0xFF, 0xFF, 0xC0, 0x00, 0x00, 0x00, 0x40, 0x00 }, WriteOut<byte>(outputs, 1, 8));
+        }
+
+        [Fact]
         public void InputBuffersConvertAgainAfterNewRawPointers()
         {
             GCHandle first = GCHandle.Alloc(new short[] { 0x4000 }, GCHandleType.Pinned);
@@ -97,6 +118,13 @@ namespace BRIVEREL.Tests
             float[] raw = WriteOut<float>(outputs, 3, 2);
 
             Assert.Equal(new float[] { 0.75f, 0.0f, 0f, 0f, 0.5f, -0.5f }, raw);
+
+            // A muted first buffer adds nothing; the ones after it still count.
+            var muted = new StreamOutputBuffers(1, 1, AsioSampleType.Float32LSB);
+            muted.AddBuffer(0, Buffer(0.0, 0.5));
+            muted.AddBuffer(0, Buffer(1.0, 0.25));
+            muted.AddBuffer(0, Buffer(0.5, 0.5));
+            Assert.Equal(new[] { 0.5f }, WriteOut<float>(muted, 1, 1));
         }
 
         [Fact]

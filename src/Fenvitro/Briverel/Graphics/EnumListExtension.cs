@@ -64,8 +64,10 @@ namespace Fenvitro.Briverel.Graphics
                 if (actualEnumType == this._enumType)
                     return enumValues;
 
-                Array tempArray = Array.CreateInstance(actualEnumType, enumValues.Length + 1);
-                enumValues.CopyTo(tempArray, 1);
+                // The array is of the nullable type, so the leading entry is null.
+                Array tempArray = Array.CreateInstance(this._enumType, enumValues.Length + 1);
+                for (int i = 0; i < enumValues.Length; i++)
+                    tempArray.SetValue(enumValues.GetValue(i), i + 1);
                 return tempArray;
 
             }else

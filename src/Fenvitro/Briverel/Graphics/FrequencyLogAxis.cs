@@ -13,17 +13,16 @@ namespace Fenvitro.Briverel.Graphics
         }
 
         /// <summary>
-        /// Maps a onto 0..1 as ln(a/min)/ln(max/min), then scales to the plot rectangle; the
-        /// ln(min) factor cancels out. With min 20, max 20000, a 632 gives about 0.5.
+        /// Maps a onto 0..1 as ln(a/min)/ln(max/min), then scales to the plot rectangle. With
+        /// min 20, max 20000, a 632 gives about 0.5.
         /// </summary>
         public override double convertAxisToScreen(double a)
         {
             double result;
 
-            double rb = Math.Log(range.min);
-            result = Math.Log(a / range.max) / rb;
-            result -= Math.Log(range.min / range.max) / rb;
-            result /= (-1.0 * Math.Log(range.min / range.max) / rb);
+            result = Math.Log(a / range.max);
+            result -= Math.Log(range.min / range.max);
+            result /= (-1.0 * Math.Log(range.min / range.max));
 
             if (isHorizontal())
                 result *= graphic.curvesRectangle.Width;
@@ -47,10 +46,10 @@ namespace Fenvitro.Briverel.Graphics
 
             // Inverse of convertAxisToScreen: max*(min/max)^(1-fraction). With min 20, max 20000,
             // half the width gives about 632.
-            double r2 = Math.Log(range.min / range.max) / Math.Log(range.min);
+            double r2 = Math.Log(range.min / range.max);
             result *= -r2;
             result += r2;
-            result = Math.Pow(range.min, result) * range.max;
+            result = Math.Exp(result) * range.max;
 
             return result;
         }
@@ -61,11 +60,13 @@ namespace Fenvitro.Briverel.Graphics
 
             // i ends as the decade of min and value as min rounded up to a multiple of it: min 20
             // gives i 1 and a first line at 20.
+            // A min below 1 stops at i 0 and keeps decade 1, so the first line is at 1.
             uint i = 0;
             for (; i < 10; i++)
                 if (range.min < raisePowOfTenToX(10, i))
                     break;
-            i -= 1;
+            if (i > 0)
+                i -= 1;
             int value = (int)(range.min / raisePowOfTenToX(10, i));
 
             if (range.min % raisePowOfTenToX(10, i) > 0)

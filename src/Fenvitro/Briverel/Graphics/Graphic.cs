@@ -867,6 +867,11 @@ namespace Fenvitro.Briverel.Graphics
 
             if (state == InteractionState.HandleDragging)
             {
+                if (ctrlDown)
+                {
+                    ctrlDown = false;
+                    selectedHandle.StopCtrlMove();
+                }
                 selectedHandle = null;
                 Mouse.Capture(this, CaptureMode.None);
                 state = InteractionState.Idle;

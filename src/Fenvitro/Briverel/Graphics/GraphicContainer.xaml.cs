@@ -104,9 +104,20 @@ namespace Fenvitro.Briverel.Graphics
                 {
                     // The buttons are hidden before the render and shown again after it, so they
                     // never appear in the saved image.
+                    // A file that can't be written is reported, and the buttons come back either way.
                     ModifyGraphicForExport(true);
-                    SaveToPng(this, dlg.FileName, saveImageToolWindow.size);
-                    ModifyGraphicForExport(false);
+                    try
+                    {
+                        SaveToPng(this, dlg.FileName, saveImageToolWindow.size);
+                    }
+                    catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+                    {
+                        MessageBox.Show(ex.Message);
+                    }
+                    finally
+                    {
+                        ModifyGraphicForExport(false);
+                    }
                 }
             }
             else if (saveImageToolWindow.command == ExportSettingsWindow.ExportCommand.CopyImageToClipboardCommand)
@@ -253,7 +264,8 @@ namespace Fenvitro.Briverel.Graphics
                 imgSize.Height = obj.ActualHeight;
             }
 
-            // Remove LayoutTransform for the extract
+            // Remove LayoutTransform for the extract; it and the margin are put back after the render
+            Transform transform = obj.LayoutTransform;
             obj.LayoutTransform = null;
 
             // Margin should be a closed rectangle
@@ -273,7 +285,9 @@ namespace Fenvitro.Briverel.Graphics
             // device-independent unit maps to exactly one pixel.
             RenderTargetBitmap bmp = new RenderTargetBitmap((int)imgSize.Width, (int)imgSize.Height, 96d, 96d, PixelFormats.Pbgra32);
             bmp.Render(obj);
-            
+
+            obj.LayoutTransform = transform;
+            obj.Margin = m;
             obj.Measure(new Size(0d, 0d));
 
             return bmp;

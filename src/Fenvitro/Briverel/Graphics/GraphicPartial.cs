@@ -1723,8 +1723,10 @@ namespace Fenvitro.Briverel.Graphics
                     {
                         // Example: a phase that falls by 36° between 1000 Hz and 1100 Hz gives -36
                         // / 100 × -1000 / 360 = 1 ms. Two equal consecutive frequencies divide by
-                        // zero and give infinity or NaN.
+                        // zero and give infinity or NaN. A step past ±180° is a wrap of the phase,
+                        // so it is brought back within ±180°.
                         double tmp1 = tmpTransfert[i + 1].phase - tmpTransfert[i].phase;
+                        tmp1 -= 360.0 * Math.Round(tmp1 / 360.0);
                         double tmp2 = frequencies[i + 1] - frequencies[i];
                         double tmp = tmp1 / tmp2 * -1000.0 / 360.0;
                         transfer[i].amplitude = tmp;

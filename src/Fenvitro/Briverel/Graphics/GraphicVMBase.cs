@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Fenvitro;
 using System.Xml.Serialization;
 using System.ComponentModel;
@@ -28,6 +29,8 @@ namespace Fenvitro.Briverel.Graphics
         private int _selectedStripIndex;
         private int _samplerate;
         private ObservableCollection<GraphicVMElement> _graphics;
+        // The elements tied to this base, so a Reset that lists no items can cut the right ones loose.
+        private List<GraphicVMElement> _wiredGraphics = new List<GraphicVMElement>();
         #endregion
 
         public GraphicVMBase()
@@ -193,12 +196,14 @@ namespace Fenvitro.Briverel.Graphics
             set
             {
                 // Moving the handler from the old collection to the new one means only the current
-                // collection wires up its elements.
+                // collection wires up its elements; the Reset cuts the old ones loose and ties the
+                // new ones.
                 if (_graphics != null)
                     graphics.CollectionChanged -= new NotifyCollectionChangedEventHandler(graphics_CollectionChanged);
                 _graphics = value;
                 if (_graphics != null)
                     graphics.CollectionChanged += new NotifyCollectionChangedEventHandler(graphics_CollectionChanged);
+                graphics_CollectionChanged(_graphics, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
                 NotifyPropertyChanged("graphics");
                 DoChangedEvent();
             }
@@ -206,10 +211,18 @@ namespace Fenvitro.Briverel.Graphics
 
         /// <summary>
         /// Added elements are tied to this base and copy its shared state, and removed ones are cut
-        /// loose. Any other action, such as Move, only raises OnIsDirty.
+        /// loose; a Replace does both, and a Reset, which lists no items, compares the tied
+        /// elements with the current ones. Any other action, such as Move, only raises OnIsDirty.
         /// </summary>
         void graphics_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
+            if (e.Action == NotifyCollectionChangedAction.Replace || e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                IEnumerable<GraphicVMElement> current = graphics ?? Enumerable.Empty<GraphicVMElement>();
+                graphics_CollectionChanged(sender, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, e.OldItems ?? _wiredGraphics.Except(current).ToList()));
+                graphics_CollectionChanged(sender, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, e.NewItems ?? current.Except(_wiredGraphics).ToList()));
+            }
+
             if (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Add)
             {
 
@@ -222,6 +235,7 @@ namespace Fenvitro.Briverel.Graphics
                     g.selectedStrip = selectedStrip;
                     g.frequencyRange.limits = _frequencyRangeLimits;
                     g.OnIsDirty += new EventHandler(g_OnIsDirty);
+                    _wiredGraphics.Add(g);
                     DoChangedEvent();
                 }
             }
@@ -239,6 +253,7 @@ namespace Fenvitro.Briverel.Graphics
                     // Removing a new delegate still unsubscribes, because delegates compare equal
                     // by target and method.
                     g.OnIsDirty -= new EventHandler(g_OnIsDirty);
+                    _wiredGraphics.Remove(g);
                     DoChangedEvent();
                 }
             }

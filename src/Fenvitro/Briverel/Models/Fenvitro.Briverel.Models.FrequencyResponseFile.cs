@@ -4,6 +4,7 @@ using System.Numerics;
 using System.Xml.Serialization;
 using System.IO;
 using System.ComponentModel;
+using System.Globalization;
 using Numerics;
 
 
@@ -368,7 +369,7 @@ namespace Fenvitro.Briverel.Models
                 string[] kvs = sr.ReadLine().Split(new[] { ' ', '\t', ',' }, StringSplitOptions.RemoveEmptyEntries);
                 double f, amp;
 
-                if (kvs.Length != 2 || !double.TryParse(kvs[0], out f) || !double.TryParse(kvs[1], out amp))
+                if (kvs.Length != 2 || !double.TryParse(kvs[0], NumberStyles.Float, CultureInfo.InvariantCulture, out f) || !double.TryParse(kvs[1], NumberStyles.Float, CultureInfo.InvariantCulture, out amp))
                 {
                     continue;
                 }

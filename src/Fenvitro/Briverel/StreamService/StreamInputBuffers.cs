@@ -250,12 +250,18 @@ namespace Fenvitro.Briverel.StreamService
                 byte* pointer = (byte*)nativeBuffer;
 
                 double ls = 1.0 / 0x80000000;
+                // As in the LSB forms, a padded sample sits in the low bits: shifting it left by
+                // 32 - pad moves its sign bit to bit 31. Int32MSB is not shifted.
+                int shift = _asioSampleType == AsioSampleType.Int32MSB16 ? 16 :
+                           _asioSampleType == AsioSampleType.Int32MSB18 ? 14 :
+                           _asioSampleType == AsioSampleType.Int32MSB20 ? 12 :
+                           _asioSampleType == AsioSampleType.Int32MSB24 ? 8 : 0;
 
 				for (int i = 0; i < bufferSize; i++) {
 					int h = i * 4;
 					// The first byte lands in bits 24 to 31, so the int's sign bit comes from it
 					// directly.
-					int val = (pointer [h] << 24) | (pointer [h + 1] << 16) | (pointer [h + 2] << 8) | pointer [h + 3];
+					int val = ((pointer [h] << 24) | (pointer [h + 1] << 16) | (pointer [h + 2] << 8) | pointer [h + 3]) << shift;
 
 					adBuffer [i] = (double)val * ls;
 				}

@@ -115,24 +115,24 @@ namespace Fenvitro.Briverel.StreamService
         }
 
         /// <summary>
-        /// Writes inout plus subscrl into addm, expressed in inout's gain so the final scale is
-        /// applied once at output. Example: gains 0.5 and 0.25 give addm.gain 0.5 and factor 0.5 on
-        /// subscrl.
+        /// Writes inout plus subscrl into addm at unit gain, each scaled by its own gain, so a first
+        /// buffer at gain zero (a muted input) adds nothing and the next ones still count.
+        /// Example: gains 0.5 and 0.25 give addm.gain 1 and factors 0.5 and 0.25.
         /// </summary>
         private void AddAudioBuffers(AudioBuffer inout, AudioBuffer subscrl, AudioBuffer addm)
         {
             if (inout.data.Length != addm.data.Length)
             {throw new Exception("Error : AddBuffer: input and output buffer length don't match");}
-            addm.gain = inout.gain;
+            addm.gain = 1.0;
             int samples = inout.data.Length;
             double[] d1 = inout.data;
             double[] d2 = subscrl.data;
             double[] r = addm.data;
-            // Dividing by inout.gain gives an infinite or NaN factor when that gain is zero.
-            double gain = subscrl.gain/inout.gain;
+            double gain1 = inout.gain;
+            double gain = subscrl.gain;
             for (int n = 0; n < samples; n++)
             {
-                r[n] = d1[n] + gain * d2[n];
+                r[n] = gain1 * d1[n] + gain * d2[n];
             }
         }
 
@@ -219,7 +219,7 @@ namespace Fenvitro.Briverel.StreamService
                 }
             }
             else if ((AsioSampleType == AsioSampleType.Int32MSB) || (AsioSampleType == AsioSampleType.Int32MSB16) || (AsioSampleType == AsioSampleType.Int32MSB18) || (AsioSampleType == AsioSampleType.Int32MSB20) || (AsioSampleType == AsioSampleType.Int32MSB24))
-            { // 32 bits audio, left padded, actual bit depth 16, 18, 20 or 24 bits, but stored in 32 bits MSB bytes-wise
+            { // 32 bits audio, the sample in the low bits as in the LSB forms, actual bit depth 16, 18, 20 or 24 bits, but stored in 32 bits MSB bytes-wise
                 byte* ptrb = (byte*)buffer;
                 if (AsioSampleType == AsioSampleType.Int32MSB)
                 {
@@ -236,9 +236,8 @@ namespace Fenvitro.Briverel.StreamService
                 else
                 { // could use only shifts 
                     int bitdepth = AsioSampleType == AsioSampleType.Int32MSB16 ? 16 : (AsioSampleType == AsioSampleType.Int32MSB18 ? 18 : (AsioSampleType == AsioSampleType.Int32MSB20 ? 20 : 24));
-                    int gainshift = 32 - bitdepth;
                     // Full scale for the depth. Example: 18 bits gives gain2 131072, range
-                    // -131072..131071, shift 14.
+                    // -131072..131071.
                     int gain2 = 1 << (bitdepth - 1);
                     int maxval = gain2 - 1;
                     int minval = -gain2;
@@ -247,7 +246,6 @@ namespace Fenvitro.Briverel.StreamService
                         // Clamping after rounding keeps 1.0 from becoming maxval+1.
                         int x = (int)Math.Round(gain * d1[i] * gain2);
                         if (x > maxval) { x = maxval; } else if (x < minval) { x = minval; }
-                        x = x << gainshift;
                         int i2 = i * 4;
                         ptrb[i2] = (byte)(x >> 24);
                         ptrb[i2 + 1] = (byte)(x >> 16);
@@ -397,7 +395,7 @@ namespace Fenvitro.Briverel.StreamService
                 }
             }
             else if ((AsioSampleType == AsioSampleType.Int32MSB) || (AsioSampleType == AsioSampleType.Int32MSB16) || (AsioSampleType == AsioSampleType.Int32MSB18) || (AsioSampleType == AsioSampleType.Int32MSB20) || (AsioSampleType == AsioSampleType.Int32MSB24))
-            { // 32 bits audio, left padded, actual bit depth 16, 18, 20 or 24 bits, but stored in 32 bits MSB bytes-wise
+            { // 32 bits audio, the sample in the low bits as in the LSB forms, actual bit depth 16, 18, 20 or 24 bits, but stored in 32 bits MSB bytes-wise
                 for (int i = 0; i < samples; i++)
                 {((int*)buffer)[i] = 0;}
             }
