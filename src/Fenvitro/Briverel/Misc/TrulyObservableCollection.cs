@@ -38,6 +38,18 @@ namespace Fenvitro.Briverel.Misc
             }
         }
 
+        /// <summary>
+        /// Clear raises a Reset that lists no items, so their handlers are detached here first.
+        /// </summary>
+        protected override void ClearItems()
+        {
+            foreach (T item in this)
+            {
+                item.PropertyChanged -= new PropertyChangedEventHandler(Item_PropertyChanged);
+            }
+            base.ClearItems();
+        }
+
         void Item_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             // Reset is used because the event carries no indication of which item or property

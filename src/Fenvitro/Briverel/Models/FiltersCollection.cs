@@ -177,17 +177,21 @@ namespace Fenvitro.Briverel.Models
             item.parents.Add(this.parentOfChildren);
 
             // Without a lock object the insert runs unsynchronised. The same holds for move,
-            // remove and clear.
+            // remove and clear. The lock is released even when a handler throws.
             if (this.lockObject != null)
             {
                 System.Threading.Monitor.Enter(this.lockObject);
             }
-            
-            base.InsertItem(index, item);
-
-            if (this.lockObject != null)
+            try
             {
-                System.Threading.Monitor.Exit(this.lockObject);
+                base.InsertItem(index, item);
+            }
+            finally
+            {
+                if (this.lockObject != null)
+                {
+                    System.Threading.Monitor.Exit(this.lockObject);
+                }
             }
 
             IsDirty();
@@ -203,9 +207,8 @@ namespace Fenvitro.Briverel.Models
         }
 
         /// <summary>
-        /// Every step is stopped while the order changes and then set to Running. This happens
-        /// regardless of the state the steps had before the move, so a stopped chain ends up
-        /// running after a move.
+        /// Every step is stopped while the order changes and then given back the collection's
+        /// state, so a stopped chain stays stopped after a move.
         /// </summary>
         protected override void MoveItem(int oldIndex, int newIndex)
         {
@@ -213,22 +216,26 @@ namespace Fenvitro.Briverel.Models
             {
                 System.Threading.Monitor.Enter(this.lockObject);
             }
-
-            foreach (IFilter i in this.Items)
+            try
             {
-                i.state = FilterState.State.Stopped;
+                foreach (IFilter i in this.Items)
+                {
+                    i.state = FilterState.State.Stopped;
+                }
+
+                base.MoveItem(oldIndex, newIndex);
+
+                foreach (IFilter i in this.Items)
+                {
+                    i.state = this.state;
+                }
             }
-
-            base.MoveItem(oldIndex, newIndex);
-
-            foreach (IFilter i in this.Items)
+            finally
             {
-                i.state = FilterState.State.Running;
-            }
-
-            if (this.lockObject != null)
-            {
-                System.Threading.Monitor.Exit(this.lockObject);
+                if (this.lockObject != null)
+                {
+                    System.Threading.Monitor.Exit(this.lockObject);
+                }
             }
 
             IsDirty();
@@ -246,13 +253,17 @@ namespace Fenvitro.Briverel.Models
             if (this.lockObject != null)
             {
                 System.Threading.Monitor.Enter(this.lockObject);
-            }  
-            
-            base.RemoveItem(index);
-
-            if (this.lockObject != null)
+            }
+            try
             {
-                System.Threading.Monitor.Exit(this.lockObject);
+                base.RemoveItem(index);
+            }
+            finally
+            {
+                if (this.lockObject != null)
+                {
+                    System.Threading.Monitor.Exit(this.lockObject);
+                }
             }
 
             // The parent link is removed only after the item has left the list and the lock has
@@ -274,12 +285,16 @@ namespace Fenvitro.Briverel.Models
             {
                 System.Threading.Monitor.Enter(this.lockObject);
             }
-
-            base.ClearItems();
-            
-            if (this.lockObject != null)
+            try
             {
-                System.Threading.Monitor.Exit(this.lockObject);
+                base.ClearItems();
+            }
+            finally
+            {
+                if (this.lockObject != null)
+                {
+                    System.Threading.Monitor.Exit(this.lockObject);
+                }
             }
 
             foreach (T i in itemCopy)
