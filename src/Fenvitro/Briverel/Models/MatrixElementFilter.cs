@@ -143,6 +143,7 @@ namespace Fenvitro.Briverel.Models
         {
             switchs.CollectionChanged -= onCollectionChanged;
             matrixInputStrips_.CollectionChanged -= onMatrixInputStripsCollectionChanged;
+            outputStrip.parents.Remove(this);
         }
 
         void onMatrixInputStripsCollectionChanged(Object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
@@ -154,8 +155,8 @@ namespace Fenvitro.Briverel.Models
             {
                 for (int k = e.NewStartingIndex; k < e.NewStartingIndex + e.NewItems.Count; k++)
                 {
-                    // A newly added input starts switched off.
-                    Switch switchData = new Switch() { value = false };
+                    // A newly added input starts switched off, guarded by the cell's lock.
+                    Switch switchData = new Switch() { value = false, lockObject = lockObject };
 
                     if( lockObject != null ) System.Threading.Monitor.Enter( lockObject );
 

@@ -216,6 +216,11 @@ namespace Fenvitro.Briverel.Models
                         // is left untouched.
                         outputBufferRef = localAudioBuffer;
                     }
+                    else
+                    {
+                        // No input: nothing is handed on, not the previous cycle's buffer.
+                        outputBufferRef = null;
+                    }
 
 
                 }
