@@ -3,7 +3,7 @@ namespace Numerics
 
     /// <summary>
     /// Static helpers that work on complex arrays in place or into a caller-given result array. The
-    /// single-precision rotate shares one static scratch buffer.
+    /// single-precision rotate uses one scratch buffer per thread.
     /// </summary>
     internal sealed class ArrayOps
     {
@@ -13,12 +13,14 @@ namespace Numerics
         /// <summary>
         /// Set while the shared scratch buffer is rented and cleared on release.
         /// </summary>
-        static bool scratchInUse = false;
+        [System.ThreadStatic]
+        static bool scratchInUse;
         /// <summary>
-        /// Starts empty and is replaced by a larger array on demand. It is never shrunk, so it may
-        /// be longer than the current request.
+        /// Starts null on each thread and is replaced by a larger array on demand. It is never
+        /// shrunk, so it may be longer than the current request.
         /// </summary>
-        static ComplexSingle[] scratchBuffer = new ComplexSingle[0];
+        [System.ThreadStatic]
+        static ComplexSingle[] scratchBuffer;
         public static void ClampX(ComplexDouble[] values, double min, double max)
         {
             for (int i = 0; i < values.Length; i++)
@@ -51,7 +53,7 @@ namespace Numerics
             scratchInUse = true;
             // Any length at least as large as the current buffer gets a fresh array. Contents from
             // earlier calls are not carried over.
-            if (length >= scratchBuffer.Length)
+            if (scratchBuffer == null || length >= scratchBuffer.Length)
             {
                 scratchBuffer = new ComplexSingle[length];
             }
@@ -77,8 +79,8 @@ namespace Numerics
             for (int i = 0; i < length; i++)
             {
                 // Element i moves to (i + shift) mod length. For example, with length 5 and shift
-                // 2, index 4 lands at index 1.
-                rotated[(i + shift) % length] = values[i];
+                // 2, index 4 lands at index 1; a negative shift moves elements down.
+                rotated[((i + shift) % length + length) % length] = values[i];
             }
             // The rotated copy must be written back because the source was read whole before any
             // slot was overwritten.
@@ -100,7 +102,7 @@ namespace Numerics
             RentScratch(length, ref rotated);
             for (int i = 0; i < length; i++)
             {
-                rotated[(i + shift) % length] = values[i];
+                rotated[((i + shift) % length + length) % length] = values[i];
             }
             for (int j = 0; j < length; j++)
             {

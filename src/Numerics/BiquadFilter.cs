@@ -687,7 +687,7 @@ namespace Numerics
         public void SetThreePoleLowPassScaled(double cutOffFrequency, double scale, double qFactor, int Fs)
         {
             DesignThreePoleLowPass(cutOffFrequency, qFactor / scale, Fs);
-            setBiquadFilter(FeedforwardB0, FeedforwardB1, FeedforwardB2, 1, FeedbackA1, FeedbackA2);
+            setBiquadFilter(1, FeedbackA1, FeedbackA2, FeedforwardB0, FeedforwardB1, FeedforwardB2);
         }
 
         public void DesignThreePoleLowPass(double cutOffFrequency, double qFactor, int Fs)

@@ -87,11 +87,11 @@ internal sealed class ElementNode
     new_.Name= reader.Name;
     if(reader.HasAttributes){
     reader.MoveToFirstAttribute();
-    // Keys are local names, so two attributes that share a local name under different prefixes
-    // make Hashtable.Add throw.
-    new_.Attributes.Add(reader.LocalName,reader.Value);
+    // Keys are qualified names, which are unique in an element, so two attributes that share a
+    // local name under different prefixes are both kept.
+    new_.Attributes.Add(reader.Name,reader.Value);
     while(reader.MoveToNextAttribute()){
-    new_.Attributes.Add(reader.LocalName,reader.Value);
+    new_.Attributes.Add(reader.Name,reader.Value);
     }
     }
     Numerics.ElementNode parent = stack[stack.Count-1] as Numerics.ElementNode ;

@@ -99,11 +99,11 @@ namespace Numerics {
 
                 // Each amplitude is scaled by half the height and offset by half the height, so
                 // amplitude 0 lands on the middle line and amplitude 1 on the bottom edge, because
-                // WPF's y axis points down.
+                // WPF's y axis points down. A null transfer stands for unity gain.
                 for (int i = 0; i < fq.Length - 1; i++)
                 {
-                    Point p1 = new Point(i, f[i].amplitude * size.Height / 2 + size.Height / 2);
-                    Point p2 = new Point(i + 1, f[i+1].amplitude * size.Height / 2 + size.Height / 2);
+                    Point p1 = new Point(i, (f == null ? 1.0 : f[i].amplitude) * size.Height / 2 + size.Height / 2);
+                    Point p2 = new Point(i + 1, (f == null ? 1.0 : f[i+1].amplitude) * size.Height / 2 + size.Height / 2);
                     drawingContext.DrawLine(p,p1,p2);
 
                 }

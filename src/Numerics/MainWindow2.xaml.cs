@@ -162,7 +162,7 @@ namespace Numerics
 				msgText = "Tested X is: ------";
 				msgBrush = System.Windows.Media.Brushes.Black;
 			}
-			else if (tries == 1)
+			else if (tries == 1 && win == 1)
 			{
 				msgText = "You got it right.\n\nCan you do it again?";
                 msgBrush = System.Windows.Media.Brushes.Blue;
@@ -209,17 +209,16 @@ namespace Numerics
 
                 if ((tries == 35) || (tries == 245) || (tries == 1245) || (tries == 1791))
                     MessageBox.Show(String.Format("You are doing something funky."), "Not bad.");
+            }
 
-                // Loser
-                if (tries == 75)
-                {
-                    MessageBox.Show(String.Format("Give up! Go home!"), "Loser");
-                    // After 75 tries the counts start again from zero.
-                    tries = 0;
-                    win = 0;
-                    initMessage();
-
-                }
+            // Loser, whatever the confidence
+            if (tries == 75)
+            {
+                MessageBox.Show(String.Format("Give up! Go home!"), "Loser");
+                // After 75 tries the counts start again from zero.
+                tries = 0;
+                win = 0;
+                initMessage();
             }
 		}
 
@@ -256,7 +255,7 @@ namespace Numerics
 				msgText = "Tested X is: ------";
 				msgBrush = System.Windows.Media.Brushes.Black;
 			}
-			else if (tries == 1)
+			else if (tries == 1 && win == 1)
 			{
 				msgText = "You got it right.\n\nCan you do it again?";
 				msgBrush = System.Windows.Media.Brushes.Blue;
@@ -300,16 +299,15 @@ namespace Numerics
 
                 if ((tries == 35) || (tries == 245) || (tries == 1245) || (tries == 1791))
                     MessageBox.Show(String.Format("You are doing something funky."), "Not bad.");
+            }
 
-                // Loser
-                if (tries == 75)
-                {
-                    MessageBox.Show(String.Format("Give up! Go home!"), "Loser");
-                    tries = 0;
-                    win = 0;
-                    initMessage();
-
-                }
+            // Loser, whatever the confidence
+            if (tries == 75)
+            {
+                MessageBox.Show(String.Format("Give up! Go home!"), "Loser");
+                tries = 0;
+                win = 0;
+                initMessage();
             }
 		}
 

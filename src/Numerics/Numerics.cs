@@ -33,12 +33,19 @@ namespace Numerics {
 			base.OnItemsChanged(e);
 			switch(e.Action) {
 				case System.Collections.Specialized.NotifyCollectionChangedAction.Add:
-					// Only the last item in Items gets a new panel, and it is appended at the
-					// bottom.
+					// The new item's panel is appended at the bottom, then moved to the item's
+					// index.
 					if(Items.Count > 0) {
-						var newItem = Items[Items.Count - 1];
+						var newItem = e.NewItems[0];
 						AddItem(newItem);
+						MoveItem(Items.Count - 1, e.NewStartingIndex);
 					}
+					break;
+				case System.Collections.Specialized.NotifyCollectionChangedAction.Replace:
+					// The old item's panel goes, and the new item's panel takes its place.
+					RemoveItem(e.OldStartingIndex);
+					AddItem(e.NewItems[0]);
+					MoveItem(Items.Count - 1, e.NewStartingIndex);
 					break;
 				case System.Collections.Specialized.NotifyCollectionChangedAction.Remove:
 					if(e.OldItems.Count > 1) {

@@ -236,7 +236,7 @@ namespace Numerics
             ////// scale labels
 
             double originMax = 12;
-            Typeface tyface = new Typeface("Sergoe UI");
+            Typeface tyface = new Typeface("Segoe UI");
             int textsize = 8;
 
             SolidColorBrush solidcolorbrushWhite = Brushes.White;
@@ -324,7 +324,7 @@ namespace Numerics
 
             // Only the part of the gradient from the clip top downward is shown. This makes the
             // lit colours depend on position, not on the level.
-            barclip = new Rect(1, gap, width, sizePPMBar.Height - 1);
+            barclip = new Rect(1, gap, width, Math.Max(0, sizePPMBar.Height - 1));
             RectangleGeometry barbetClipGeo = new RectangleGeometry(barclip);
             barbetDrawingGroup.ClipGeometry = barbetClipGeo;
 

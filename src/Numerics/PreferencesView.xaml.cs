@@ -26,6 +26,8 @@ namespace Numerics
                 StartWhenWindowsStarts = true;
             else
                 StartWhenWindowsStarts = false;
+            if (rk != null)
+                rk.Close();
 
 
             // Saved settings are copied into the properties before InitializeComponent, so the

@@ -129,10 +129,11 @@ namespace Numerics
 				if (iFindPos == -1)
 				{
 					//
-					// No more special characters, add the rest of the string
+					// No more special characters, add the rest of the entry, from its start
+					// (escaped backticks included) and with the same markers as below
 					//
-					string s = text.Substring(i, text.Length - i);
-					s = StringEscaper.ce998954221af20b3890ba92fbe438f9c(s);
+					string s = text.Substring(iBegPos, text.Length - iBegPos);
+					s = s == "!" ? String.Empty : s == "~!" ? "!" : StringEscaper.ce998954221af20b3890ba92fbe438f9c(s);
 					al.Add(s);
 					break;
 				}

@@ -60,10 +60,10 @@ namespace Numerics
       {
          if (e.Key == Key.Return)
          {
-            // e.Source is the element that carries the attached property, because the handler was
-            // hooked on that element; the TextBox that had focus comes from OriginalSource
-            // instead.
-            DoUpdateSource(e.Source);
+            // sender is the element that carries the attached property, because the handler was
+            // hooked on that element; e.Source may be a focused TextBox inside it, which comes
+            // from OriginalSource too.
+            DoUpdateSource(sender);
                   
             TextBox textBox = e.OriginalSource as TextBox;
 

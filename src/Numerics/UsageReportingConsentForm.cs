@@ -106,9 +106,11 @@ namespace Numerics
       {
         Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName);
                                     
+        // GDI+ needs a bitmap's stream open for the bitmap's lifetime, so a copy is returned.
         using (stream)
+        using (Bitmap image = new Bitmap(stream))
         {
-          return new Bitmap(stream);
+          return new Bitmap(image);
         }
       } 
       catch {}
@@ -156,7 +158,7 @@ namespace Numerics
     {
       // Yes gives OK, and so does Enter through AcceptButton; No, Escape and closing the window
       // give Cancel, so only Yes returns true.
-      ShowDialog();
+      ShowDialog(owner);
       return DialogResult == DialogResult.OK;
     }
   }

@@ -347,17 +347,18 @@ namespace Numerics
 
         public static void PickColor(ref System.Windows.Media.Color color)
         {
-            ColorDialog dialog = new ColorDialog();
-            dialog.AllowFullOpen = true;
-            dialog.FullOpen = true;
-            dialog.CustomColors = customColors;
-            dialog.Color = System.Drawing.Color.FromArgb(color.A, color.R, color.G, color.B);
-            if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK) {
-                customColors = dialog.CustomColors;
-                color.A = dialog.Color.A;
-                color.B = dialog.Color.B;
-                color.G = dialog.Color.G;
-                color.R = dialog.Color.R;
+            using (ColorDialog dialog = new ColorDialog()) {
+                dialog.AllowFullOpen = true;
+                dialog.FullOpen = true;
+                dialog.CustomColors = customColors;
+                dialog.Color = System.Drawing.Color.FromArgb(color.A, color.R, color.G, color.B);
+                if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK) {
+                    customColors = dialog.CustomColors;
+                    color.A = dialog.Color.A;
+                    color.B = dialog.Color.B;
+                    color.G = dialog.Color.G;
+                    color.R = dialog.Color.R;
+                }
             }
         }
     }

@@ -91,6 +91,20 @@ namespace BRIVEREL.Tests
         }
 
         [Fact]
+        public void ScaledThreePoleLowPassIsTheDesignAtQOverScale()
+        {
+            BiquadFilter design = Filter(), scaled = Filter();
+            design.DesignThreePoleLowPass(2000, 0.5, Fs);
+            scaled.SetThreePoleLowPassScaled(2000, 2, 1, Fs);
+
+            foreach (double f in new[] { 100.0, 2000, 10000 })
+            {
+                Assert.Equal(Db(f, design), Db(f, scaled), 9);
+                Assert.Equal(Phase(design, f), Phase(scaled, f), 9);
+            }
+        }
+
+        [Fact]
         public void HighPassesCutDcAndPassNearNyquist()
         {
             BiquadFilter butterworth = Filter(), onePole = Filter(), withQ = Filter();

@@ -17,6 +17,16 @@ namespace BRIVEREL.Tests
         }
 
         [Fact]
+        public void RotateMovesElementsUpOrDownByTheShift()
+        {
+            ComplexDouble[] values = { ComplexDouble.Create(1d, 0d), ComplexDouble.Create(2d, 0d), ComplexDouble.Create(3d, 0d) };
+            ArrayOps.RotateElements(values, -1);
+            Assert.Equal(new[] { 2d, 3d, 1d }, new[] { values[0].GetX(), values[1].GetX(), values[2].GetX() });
+            ArrayOps.RotateElements(values, 2);
+            Assert.Equal(new[] { 3d, 1d, 2d }, new[] { values[0].GetX(), values[1].GetX(), values[2].GetX() });
+        }
+
+        [Fact]
         public void SingleDivideGivesZeroWhereDivisorIsZero()
         {
             ComplexSingle[] left = { ComplexSingle.Create(8f, 4f), ComplexSingle.Create(5f, 5f) };

@@ -106,6 +106,10 @@ namespace BRIVEREL.Tests
             read.Initialize();
             Assert.Equal(state.entries.Count, read.entries.Count);
             foreach (DictionaryEntry e in state.entries) { Assert.Equal(e.Value, read.entries[e.Key]); }
+
+            // A last entry with no terminator is read whole, and its markers are mapped back.
+            Assert.Equal(new object[] { "a", "b`c" }, SessionStateManager.SplitEntries("a`b~`c").ToArray());
+            Assert.Equal(new object[] { "a", "" }, SessionStateManager.SplitEntries("a`!").ToArray());
         }
 
         [Fact]
