@@ -259,8 +259,8 @@ namespace Fenvitro.Briverel.StreamService
 
 				for (int i = 0; i < bufferSize; i++) {
 					int h = i * 4;
-					// The first byte lands in bits 24 to 31, so the int's sign bit comes from it
-					// directly.
+					// The first byte lands in bits 24 to 31, so for Int32MSB the int's sign bit
+					// comes from it directly; the padded forms get it from the shift.
 					int val = ((pointer [h] << 24) | (pointer [h + 1] << 16) | (pointer [h + 2] << 8) | pointer [h + 3]) << shift;
 
 					adBuffer [i] = (double)val * ls;
