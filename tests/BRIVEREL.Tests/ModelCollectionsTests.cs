@@ -1,6 +1,8 @@
 using System;
+using System.Collections.ObjectModel;
 using System.Threading;
 using System.Threading.Tasks;
+using Fenvitro.Briverel.Graphics;
 using Fenvitro.Briverel.Misc;
 using Fenvitro.Briverel.Models;
 using Fenvitro.Briverel.StreamService;
@@ -25,6 +27,28 @@ namespace BRIVEREL.Tests
 
             // One reset for the edit, one for the clear, none for the cleared item's edit.
             Assert.Equal(2, resets);
+        }
+
+        [Fact]
+        public void GraphsReplacedClearedOrHandedInAreTiedToThePanelOrCutLoose()
+        {
+            var panel = new GraphicVMBase();
+            GraphicVMElement first = new GraphicVMElement(), second = new GraphicVMElement();
+            panel.graphics.Add(first);
+
+            panel.graphics[0] = second;
+            Assert.Null(first.graphicVMBase);
+            Assert.Same(panel, second.graphicVMBase);
+
+            panel.graphics.Clear();
+            Assert.Null(second.graphicVMBase);
+            int dirty = 0;
+            panel.OnIsDirty += (s, e) => dirty++;
+            second.type = GraphicType.GroupDelay;
+            Assert.Equal(0, dirty);
+
+            panel.graphics = new ObservableCollection<GraphicVMElement> { first };
+            Assert.Same(panel, first.graphicVMBase);
         }
 
         [Fact]
