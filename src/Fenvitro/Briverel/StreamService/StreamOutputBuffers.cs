@@ -115,21 +115,22 @@ namespace Fenvitro.Briverel.StreamService
         }
 
         /// <summary>
-        /// Writes inout plus subscrl into addm at unit gain, each scaled by its own gain, so a first
-        /// buffer at gain zero (a muted input) adds nothing and the next ones still count.
-        /// Example: gains 0.5 and 0.25 give addm.gain 1 and factors 0.5 and 0.25.
+        /// Writes inputBuffer1 plus inputBuffer2 into outputBuffer at unit gain, each scaled by its own
+        /// gain, so a first buffer at gain zero (a muted input) adds nothing and the next ones still
+        /// count.
+        /// Example: gains 0.5 and 0.25 give outputBuffer.gain 1 and factors 0.5 and 0.25.
         /// </summary>
-        private void AddAudioBuffers(AudioBuffer inout, AudioBuffer subscrl, AudioBuffer addm)
+        private void AddAudioBuffers(AudioBuffer inputBuffer1, AudioBuffer inputBuffer2, AudioBuffer outputBuffer)
         {
-            if (inout.data.Length != addm.data.Length)
+            if (inputBuffer1.data.Length != outputBuffer.data.Length)
             {throw new Exception("Error : AddBuffer: input and output buffer length don't match");}
-            addm.gain = 1.0;
-            int samples = inout.data.Length;
-            double[] d1 = inout.data;
-            double[] d2 = subscrl.data;
-            double[] r = addm.data;
-            double gain1 = inout.gain;
-            double gain = subscrl.gain;
+            outputBuffer.gain = 1.0;
+            int samples = inputBuffer1.data.Length;
+            double[] d1 = inputBuffer1.data;
+            double[] d2 = inputBuffer2.data;
+            double[] r = outputBuffer.data;
+            double gain1 = inputBuffer1.gain;
+            double gain = inputBuffer2.gain;
             for (int n = 0; n < samples; n++)
             {
                 r[n] = gain1 * d1[n] + gain * d2[n];
