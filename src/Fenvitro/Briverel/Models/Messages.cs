@@ -52,16 +52,16 @@ namespace Fenvitro.Briverel.Models
       /// </summary>
       public class ShiftKeyDownEventSource
       {
-         private EventHandler<EventArgs> NameFromRaise = delegate { };
+         private EventHandler<EventArgs> handlers = delegate { };
          public void Raise()
          {
-             NameFromRaise(this, EventArgs.Empty);
+             handlers(this, EventArgs.Empty);
          }
 
          public event EventHandler<EventArgs> Event
          {
-             add { NameFromRaise += value; }
-             remove { NameFromRaise -= value; }
+             add { handlers += value; }
+             remove { handlers -= value; }
          }
       }
 
@@ -125,16 +125,16 @@ namespace Fenvitro.Briverel.Models
       /// </summary>
       public class ShiftKeyUpEventSource
       {
-         private EventHandler<EventArgs> NameFromRaise = delegate { };
+         private EventHandler<EventArgs> handlers = delegate { };
          public void Raise()
          {
-             NameFromRaise(this, EventArgs.Empty);
+             handlers(this, EventArgs.Empty);
          }
 
          public event EventHandler<EventArgs> Event
          {
-             add { NameFromRaise += value; }
-             remove { NameFromRaise -= value; }
+             add { handlers += value; }
+             remove { handlers -= value; }
          }
       }
 
@@ -193,16 +193,16 @@ namespace Fenvitro.Briverel.Models
              public int    index { get; set; }
          }
 
-         private EventHandler<SyncTabEventArgs> NameFromRaise = delegate { };
+         private EventHandler<SyncTabEventArgs> handlers = delegate { };
          public void Raise(object source, int index)
          {
-             NameFromRaise(this, new SyncTabEventArgs { source= source, index=index});
+             handlers(this, new SyncTabEventArgs { source= source, index=index});
          }
 
          public event EventHandler<SyncTabEventArgs> Event
          {
-             add { NameFromRaise += value; }
-             remove { NameFromRaise -= value; }
+             add { handlers += value; }
+             remove { handlers -= value; }
          }
       }
 
@@ -259,16 +259,16 @@ namespace Fenvitro.Briverel.Models
              public object strip { get; set; }
          }
 
-         private EventHandler<ViewEqEventArgs> NameFromRaise = delegate { };
+         private EventHandler<ViewEqEventArgs> handlers = delegate { };
          public void Raise(object strip)
          {
-             NameFromRaise(this, new ViewEqEventArgs { strip= strip});
+             handlers(this, new ViewEqEventArgs { strip= strip});
          }
 
          public event EventHandler<ViewEqEventArgs> Event
          {
-             add { NameFromRaise += value; }
-             remove { NameFromRaise -= value; }
+             add { handlers += value; }
+             remove { handlers -= value; }
          }
       }
 
