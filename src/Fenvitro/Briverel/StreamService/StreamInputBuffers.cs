@@ -113,8 +113,8 @@ namespace Fenvitro.Briverel.StreamService
             {
                 //read the raw input buffer and convert to doubles
                 convertFromNativeToAdObject(_rawBuffers[n], _capturedBuffers[n].data,_bufferSize);
-                //Do saturation correction 
-                antiSaturationCorrection(_capturedBuffers[n].data);
+                //Do denormal correction 
+                antiDenormalCorrection(_capturedBuffers[n].data);
                 _filledBuffers[n] = true;
             }
 
@@ -360,8 +360,9 @@ namespace Fenvitro.Briverel.StreamService
 
         /// <summary>
         /// This function corrects the sampples after converting
+        /// The tiny offsets keep the filters fed with silence out of denormal numbers.
         /// </summary>
-        private void antiSaturationCorrection(double[] buff)
+        private void antiDenormalCorrection(double[] buff)
         {
             // Adds +1e-40 at indices 0, 40, 80… and -1e-40 at 20, 60, 100…. A 64-sample buffer
             // gets + at 0 and 40 and - at 20 and 60. Buffers of 20 samples or fewer get only the
