@@ -126,9 +126,8 @@ namespace Fenvitro.Briverel.Models
 
       foreach(T filter in Children)
       {
-        IFilter iFilter = (IFilter) filter;
         PolarComplex[] filterTransfert;
-        iFilter.getTransfertFunction(frequencies, out filterTransfert);
+        filter.getTransfertFunction(frequencies, out filterTransfert);
         // Children that return null do not contribute to the result; if every child returns null,
         // the output is null.
         if(filterTransfert != null)

@@ -299,7 +299,7 @@ namespace Fenvitro.Briverel.Models
 
             foreach (T i in itemCopy)
             {
-                IFilter flt = (IFilter)i;
+                IFilter flt = i;
 
                 flt.parents.Remove(this.parentOfChildren);
 

@@ -396,7 +396,7 @@ namespace Fenvitro.Briverel.Models{
                             
                             // Get matrix element and set link
                             MatrixElementFilter me;
-                            me = (MatrixElementFilter)this.matrixElementFilters[outNumber];
+                            me = this.matrixElementFilters[outNumber];
                             me.switchs[inNumber].value = b;
                             inNumber++;
                             // In elements are written self-closing, so one Read reaches the next

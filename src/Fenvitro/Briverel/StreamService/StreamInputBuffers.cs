@@ -168,7 +168,7 @@ namespace Fenvitro.Briverel.StreamService
 
                 for (int i = 0; i < bufferSize; i++)
                 {
-                    byte* converter = (byte*)(pointer + i * 3);
+                    byte* converter = pointer + i * 3;
                     // Casting the top byte to sbyte sign-extends the value. For example, bytes 00
                     // 00 80 give -8388608, which maps to -1.0.
                     int value = converter[0] | (converter[1] << 8) | ((sbyte)converter[2] << 16);

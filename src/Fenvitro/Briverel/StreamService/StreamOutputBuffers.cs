@@ -194,7 +194,7 @@ namespace Fenvitro.Briverel.StreamService
             else if (AsioSampleType == AsioSampleType.Float64LSB)
             { // 1 channel of doubles (range -1 to 1), LSB first
                 for (int n = 0; n < samples; n++)
-                {((double*)buffer)[n] = (double)(gain * d1[n]);}
+                {((double*)buffer)[n] = gain * d1[n];}
             }
             else if (AsioSampleType == AsioSampleType.Int16MSB)
             { // 1 channel of 16 bit integers, MSB first
@@ -290,7 +290,7 @@ namespace Fenvitro.Briverel.StreamService
                 byte* ptrb = (byte*)(buffer);
                 for (int i = 0; i < samples; i++)
                 {
-                    double x = (double)(gain * d1[i]);
+                    double x = gain * d1[i];
                     ulong v = *(ulong*)&x;
                     int i2 = i * 8;
                     ptrb[i2] = (byte)(v >> 56);
