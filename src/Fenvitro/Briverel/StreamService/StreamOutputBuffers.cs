@@ -331,16 +331,16 @@ namespace Fenvitro.Briverel.StreamService
             // The comparison is done in double so values past full scale clamp instead of
             // overflowing the int cast.
             x = x * 2147483648.0;
-            if (x > 0x7fffffff) { return 0x7fffffff; }
-            else if (x < -0x80000000) { return int.MinValue; }
+            if (x > int.MaxValue) { return int.MaxValue; }
+            else if (x < int.MinValue) { return int.MinValue; }
             return (int)Math.Round(x);
         }
 
         private short SaturateToShort(double x)
         {
             x = x * (1 << 15);
-            if (x > 0x7fff) { return 0x7fff; }
-            else if (x < -0x8000) { return -0x8000; }
+            if (x > short.MaxValue) { return short.MaxValue; }
+            else if (x < short.MinValue) { return short.MinValue; }
             return (short)Math.Round(x);
         }
 
