@@ -12,7 +12,7 @@ using System.Windows;
 
 namespace Fenvitro.Briverel.Graphics
 {
-    #region GraphicVMElement
+    #region GraphicVMBase
 
     /// <summary>
     /// Holds the state shared by every graphic in the panel. Each setter pushes its value into

@@ -52,7 +52,7 @@ namespace Fenvitro.Briverel.Graphics
                 // unchanged and sent no PropertyChanged. The other setters below behave the same
                 // way.
                 SetField(ref _type, value, "type");
-                OnIntType();
+                DoChangedEvent();
             }
         }
 
@@ -72,7 +72,7 @@ namespace Fenvitro.Briverel.Graphics
                     frequencyRange.PropertyChanged -= this.OnFrequencyRangePropertyChanged;
                 _frequencyRange = value;
                 NotifyPropertyChanged("frequencyRange");
-                OnIntType();
+                DoChangedEvent();
                 if (_frequencyRange != null)
                     frequencyRange.PropertyChanged += this.OnFrequencyRangePropertyChanged;
             }
@@ -83,7 +83,7 @@ namespace Fenvitro.Briverel.Graphics
         /// </summary>
         private void OnFrequencyRangePropertyChanged(object s, PropertyChangedEventArgs e)
         {
-            OnIntType();
+            DoChangedEvent();
         }
 
         private Range _amplitudeRange;
@@ -98,7 +98,7 @@ namespace Fenvitro.Briverel.Graphics
                     amplitudeRange.PropertyChanged -= this.OnAmplitudeRangePropertyChanged;
                 _amplitudeRange = value;
                 NotifyPropertyChanged("amplitudeRange");
-                OnIntType();
+                DoChangedEvent();
                 if (_amplitudeRange != null)
                     amplitudeRange.PropertyChanged += this.OnAmplitudeRangePropertyChanged;
             }
@@ -106,7 +106,7 @@ namespace Fenvitro.Briverel.Graphics
 
         private void OnAmplitudeRangePropertyChanged(object s, PropertyChangedEventArgs e)
         {
-            OnIntType();
+            DoChangedEvent();
         }
 
         private Range _timeMsRange;
@@ -121,7 +121,7 @@ namespace Fenvitro.Briverel.Graphics
                     timeMsRange.PropertyChanged -= this.OnTimeRangePropertyChanged;
                 _timeMsRange = value;
                 NotifyPropertyChanged("timeMsRange");
-                OnIntType();
+                DoChangedEvent();
                 if (_timeMsRange != null)
                     timeMsRange.PropertyChanged += this.OnTimeRangePropertyChanged;
             }
@@ -129,41 +129,41 @@ namespace Fenvitro.Briverel.Graphics
 
         private void OnTimeRangePropertyChanged(object s, PropertyChangedEventArgs e)
         {
-            OnIntType();
+            DoChangedEvent();
         }
 
         private bool _showTotalMagnitude;
         public bool showTotalMagnitude
         {
             get { return _showTotalMagnitude; }
-            set { SetField(ref _showTotalMagnitude, value, "showTotalMagnitude"); OnIntType(); }
+            set { SetField(ref _showTotalMagnitude, value, "showTotalMagnitude"); DoChangedEvent(); }
         }
 
         private bool _showTotalPhase;
         public bool showTotalPhase
         {
             get { return _showTotalPhase; }
-            set { SetField(ref _showTotalPhase, value, "showTotalPhase"); OnIntType(); }
+            set { SetField(ref _showTotalPhase, value, "showTotalPhase"); DoChangedEvent(); }
         }
         private bool _showEqTotalPhase;
         public bool showEqTotalPhase
         {
             get { return _showEqTotalPhase; }
-            set { SetField(ref _showEqTotalPhase, value, "showEqTotalPhase"); OnIntType(); }
+            set { SetField(ref _showEqTotalPhase, value, "showEqTotalPhase"); DoChangedEvent(); }
         }
 
         private bool _showIndividualMagnitudes;
         public bool showIndividualMagnitudes
         {
             get { return _showIndividualMagnitudes; }
-            set { SetField(ref _showIndividualMagnitudes, value, "showIndividualMagnitudes"); OnIntType(); }
+            set { SetField(ref _showIndividualMagnitudes, value, "showIndividualMagnitudes"); DoChangedEvent(); }
         }
 
         private bool _showIndividualPhases;
         public bool showIndividualPhases
         {
             get { return _showIndividualPhases; }
-            set { SetField(ref _showIndividualPhases, value, "showIndividualPhases"); OnIntType(); }
+            set { SetField(ref _showIndividualPhases, value, "showIndividualPhases"); DoChangedEvent(); }
         }
 
 
@@ -171,7 +171,7 @@ namespace Fenvitro.Briverel.Graphics
         public bool showEqIndividualPhases
         {
             get { return _showEqIndividualPhases; }
-            set { SetField(ref _showEqIndividualPhases, value, "showEqIndividualPhases"); OnIntType(); }
+            set { SetField(ref _showEqIndividualPhases, value, "showEqIndividualPhases"); DoChangedEvent(); }
         }
 
         private bool _useSyncFrequencyRange;
@@ -179,7 +179,7 @@ namespace Fenvitro.Briverel.Graphics
         public bool useSyncFrequencyRange
         {
             get { return _useSyncFrequencyRange; }
-            set { SetField(ref _useSyncFrequencyRange, value, "useSyncFrequencyRange"); OnIntType(); }
+            set { SetField(ref _useSyncFrequencyRange, value, "useSyncFrequencyRange"); DoChangedEvent(); }
         }
 
         private GraphicOrientation _graphicOrientation;
@@ -189,7 +189,7 @@ namespace Fenvitro.Briverel.Graphics
             set
             {
                 SetField(ref _graphicOrientation, value, "graphicOrientation");
-                OnIntType();
+                DoChangedEvent();
             }
         }
 
@@ -197,20 +197,20 @@ namespace Fenvitro.Briverel.Graphics
         public GraphicSmoothing graphicSmoothing
         {
             get { return _graphicSmoothing; }
-            set { SetField(ref _graphicSmoothing, value, "graphicSmoothing"); OnIntType(); }
+            set { SetField(ref _graphicSmoothing, value, "graphicSmoothing"); DoChangedEvent(); }
         }
 
         private bool _showTotalGD;
         public bool showTotalGD
         {
             get { return _showTotalGD; }
-            set { SetField(ref _showTotalGD, value, "showTotalGD"); OnIntType(); }
+            set { SetField(ref _showTotalGD, value, "showTotalGD"); DoChangedEvent(); }
         }
         private bool _showIndividualGD;
         public bool showIndividualGD
         {
             get { return _showIndividualGD; }
-            set { SetField(ref _showIndividualGD, value, "showIndividualGD"); OnIntType(); }
+            set { SetField(ref _showIndividualGD, value, "showIndividualGD"); DoChangedEvent(); }
         }
 
         private GraphicVMBase _graphicVMBase;
@@ -276,7 +276,7 @@ namespace Fenvitro.Briverel.Graphics
         /// Raised by settings changes only. syncFrequencyRange, selectedStrip and outputSelection
         /// do not raise it.
         /// </summary>
-        private void OnIntType()
+        private void DoChangedEvent()
         {
             if (OnIsDirty != null)
                 OnIsDirty(this, EventArgs.Empty);
