@@ -652,7 +652,7 @@ namespace Fenvitro.Briverel.Graphics
             DrawAllAxis();
 
             var timePen = new System.Windows.Media.Pen(
-                (Brush)System.Windows.Media.Brushes.White,
+                System.Windows.Media.Brushes.White,
                 1.0);
             timePen.Freeze();
 
@@ -1415,8 +1415,7 @@ namespace Fenvitro.Briverel.Graphics
                                             if (otherAngle == angle)
                                             {
                                                 ITransfer otherTransfer = new FilterElementTransfer(transfer[j], ottherLine.frequencyResponseFile);
-                                                ITransfer compoundTransfert = new CombinedTransfer(curTransfer, otherTransfer);
-                                                curTransfer = compoundTransfert;
+                                                curTransfer = new CombinedTransfer(curTransfer, otherTransfer);
                                                 found = true;
                                                 break;
                                             }
@@ -1728,8 +1727,7 @@ namespace Fenvitro.Briverel.Graphics
                         double tmp1 = tmpTransfert[i + 1].phase - tmpTransfert[i].phase;
                         tmp1 -= 360.0 * Math.Round(tmp1 / 360.0);
                         double tmp2 = frequencies[i + 1] - frequencies[i];
-                        double tmp = tmp1 / tmp2 * -1000.0 / 360.0;
-                        transfer[i].amplitude = tmp;
+                        transfer[i].amplitude = tmp1 / tmp2 * -1000.0 / 360.0;
                     }
                     // The last point has no next sample, so it repeats the previous delay. With
                     // one frequency the delay is 0, and with none the result is an empty array.

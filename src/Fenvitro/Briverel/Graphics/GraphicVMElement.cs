@@ -408,8 +408,7 @@ namespace Fenvitro.Briverel.Graphics
         {
             // The clone shares the same RangeLimits instance, so changing those limits affects
             // both ranges. Min and max are copied before limits is set, so they are not clamped.
-            var nrs = new Range() { min = this.min, max = this.max, limits = this.limits };
-            return nrs;
+            return new Range() { min = this.min, max = this.max, limits = this.limits };
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -499,7 +498,7 @@ namespace Fenvitro.Briverel.Graphics
             // ceiling that also holds for negative min. Example: min -2 with td 5 floors to -1,
             // the nonzero remainder adds 1, and the first tick is 0. Ticks and labels are whole
             // milliseconds because v is an int.
-            v = (int)Math.Floor((double)range.min / td);
+            v = (int)Math.Floor(range.min / td);
             if (range.min % td != 0)
                 v += 1;
             v = v * td;
