@@ -944,8 +944,8 @@ namespace Fenvitro.Briverel.Graphics
             }
 
 
-            double rcSetDY;
-            double rcSetEY;
+            double newMin;
+            double newMax;
 
             if (state == InteractionState.AxisDragging)
             {
@@ -953,18 +953,18 @@ namespace Fenvitro.Briverel.Graphics
                 // scale. The new ends are the values at -d and Width - d.
                 if (dragAxis.isHorizontal())
                 {
-                    rcSetDY = replicAxis.convertScreenToAxis(0 - (mouseUpPoint.X - dragStartPoint.X));
-                    rcSetEY = replicAxis.convertScreenToAxis(curvesRectangle.Width - (mouseUpPoint.X - dragStartPoint.X));
+                    newMin = replicAxis.convertScreenToAxis(0 - (mouseUpPoint.X - dragStartPoint.X));
+                    newMax = replicAxis.convertScreenToAxis(curvesRectangle.Width - (mouseUpPoint.X - dragStartPoint.X));
                 }
                 else
                 {
                     // For vertical axes the bottom edge, Height, maps to the first range bound.
                     // This assumes screen Y grows downward and axis values grow upward.
-                    rcSetDY = replicAxis.convertScreenToAxis(curvesRectangle.Height - (mouseUpPoint.Y - dragStartPoint.Y));
-                    rcSetEY = replicAxis.convertScreenToAxis(0 - (mouseUpPoint.Y - dragStartPoint.Y));
+                    newMin = replicAxis.convertScreenToAxis(curvesRectangle.Height - (mouseUpPoint.Y - dragStartPoint.Y));
+                    newMax = replicAxis.convertScreenToAxis(0 - (mouseUpPoint.Y - dragStartPoint.Y));
                 }
 
-                dragAxis.range.SetProperties(rcSetDY, rcSetEY);
+                dragAxis.range.SetProperties(newMin, newMax);
             }
 
 
