@@ -695,15 +695,15 @@ namespace Fenvitro.Briverel.Graphics
  
         /// <summary>
         /// The group delay, frequency response, off-axis and transfer function views have no
-        /// handles. Their mouse-down methods do nothing and their hover methods return null.
+        /// handles. Their HoverHandles methods do nothing and their CatchHandle methods return null.
         /// </summary>
-        private void GDMouseDown(double x, double y)
+        private void GDHoverHandles(double x, double y)
         {
 
         }
 
         // hover is on intersection with graphic
-        private IHandle GDMouseHover(double x, double y)
+        private IHandle GDCatchHandle(double x, double y)
         {
             return null;
         }
@@ -799,12 +799,12 @@ namespace Fenvitro.Briverel.Graphics
             }
         }
 
-        private void TFMouseDown(double x, double y)
+        private void TFHoverHandles(double x, double y)
         {
         }
 
         // hover is on intersection with graphic
-        private IHandle TFMouseHover(double x, double y)
+        private IHandle TFCatchHandle(double x, double y)
         {
             return null;
         }
@@ -1000,7 +1000,7 @@ namespace Fenvitro.Briverel.Graphics
         /// the hovered one. A hit on the current filter, or on empty space, clears hoverHandle. The
         /// redraw happens only when hoverHandle was different from the hit item.
         /// </summary>
-        private void EqMouseDown(double x, double y)
+        private void EqHoverHandles(double x, double y)
         {
             if (EqFilter != null)
             {
@@ -1024,7 +1024,7 @@ namespace Fenvitro.Briverel.Graphics
         }
 
         // hover is on intersection with graphic
-        private IHandle EqMouseHover(double x, double y)
+        private IHandle EqCatchHandle(double x, double y)
         {
             // Moving the current item to the hit filter raises CurrentChanged, which redraws. When
             // nothing is hit, MoveCurrentTo(null) leaves no current item, so the selection follows
@@ -1225,12 +1225,12 @@ namespace Fenvitro.Briverel.Graphics
             }
         }
 
-        private void FRMouseDown(double x, double y)
+        private void FRHoverHandles(double x, double y)
         {
         }
 
         // hover is on intersection with graphic
-        private IHandle FRMouseHover(double x, double y)
+        private IHandle FRCatchHandle(double x, double y)
         {
             return null;
         }
@@ -1458,13 +1458,13 @@ namespace Fenvitro.Briverel.Graphics
             }
         }
 
-        private void OffMouseDown(double x, double y)
+        private void OffHoverHandles(double x, double y)
         {
 
         }
 
         // hover is on intersection with graphic
-        private IHandle OffMouseHover(double x, double y)
+        private IHandle OffCatchHandle(double x, double y)
         {
             return null;
         }
@@ -1619,26 +1619,26 @@ namespace Fenvitro.Briverel.Graphics
         }
 
         /// <summary>
-        /// Dispatches to the *MouseDown methods; only the EQ view acts on them.
+        /// Dispatches to the *HoverHandles methods; only the EQ view acts on them.
         /// </summary>
         public override void HoverHandles(double x, double y)
         {
             switch (graphicType)
             {
                 case GraphicType.Eq:
-                    EqMouseDown(x, y);
+                    EqHoverHandles(x, y);
                     break;
                 case GraphicType.FrequencyResponse:
-                    FRMouseDown(x, y);
+                    FRHoverHandles(x, y);
                     break;
                 case GraphicType.GroupDelay:
-                    GDMouseDown(x, y);
+                    GDHoverHandles(x, y);
                     break;
                 case GraphicType.OffAxisResponse:
-                    OffMouseDown(x, y);
+                    OffHoverHandles(x, y);
                     break;
                 case GraphicType.TransferFunction:
-                    TFMouseDown(x, y);
+                    TFHoverHandles(x, y);
                     break;
                 default:
                     throw new Exception();
@@ -1654,15 +1654,15 @@ namespace Fenvitro.Briverel.Graphics
             switch (graphicType)
             {
                 case GraphicType.Eq:
-                    return EqMouseHover(x, y);
+                    return EqCatchHandle(x, y);
                 case GraphicType.FrequencyResponse:
-                    return FRMouseHover(x, y);
+                    return FRCatchHandle(x, y);
                 case GraphicType.GroupDelay:
-                    return GDMouseHover(x, y);
+                    return GDCatchHandle(x, y);
                 case GraphicType.OffAxisResponse:
-                    return OffMouseHover(x, y);
+                    return OffCatchHandle(x, y);
                 case GraphicType.TransferFunction:
-                    return TFMouseHover(x, y);
+                    return TFCatchHandle(x, y);
                 default:
                     throw new Exception();
             }
