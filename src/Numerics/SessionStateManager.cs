@@ -133,7 +133,7 @@ namespace Numerics
 					// (escaped backticks included) and with the same markers as below
 					//
 					string s = text.Substring(iBegPos, text.Length - iBegPos);
-					s = s == "!" ? String.Empty : s == "~!" ? "!" : StringEscaper.ce998954221af20b3890ba92fbe438f9c(s);
+					s = s == "!" ? String.Empty : s == "~!" ? "!" : StringEscaper.Unescape(s);
 					al.Add(s);
 					break;
 				}
@@ -165,7 +165,7 @@ namespace Numerics
 					}
 					else
 					{
-						s = StringEscaper.ce998954221af20b3890ba92fbe438f9c(s);
+						s = StringEscaper.Unescape(s);
 					}
 					al.Add(s);
 				}

@@ -9,7 +9,7 @@ namespace Numerics
     /// </summary>
     sealed class StateWriter
     {
-        private static byte[] terminatorBytes = System.Text.Encoding.UTF8.GetBytes(StringEscaper.c45eaf9a5ab6f054bfe4bd0fb38fd0e73);
+        private static byte[] terminatorBytes = System.Text.Encoding.UTF8.GetBytes(StringEscaper.EntryTerminator);
         private static byte[] emptyMarkerBytes = System.Text.Encoding.UTF8.GetBytes("!");
 
         internal System.IO.MemoryStream buffer;
@@ -34,7 +34,7 @@ namespace Numerics
             }
             else
             {
-                value = StringEscaper.c31a800ce26c2234e5b46d6b1b64bee3b(value);
+                value = StringEscaper.Escape(value);
 
                 // Escapes a literal "!" so the reader does not mistake it for the empty-string
                 // marker. Done after escaping, so a real "~!" (escaped "~-!") stays apart from it.

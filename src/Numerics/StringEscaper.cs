@@ -10,7 +10,7 @@ namespace Numerics
     /// <summary>
     /// The entry terminator.
     /// </summary>
-    internal const string c45eaf9a5ab6f054bfe4bd0fb38fd0e73 = "`";
+    internal const string EntryTerminator = "`";
 
     internal static bool IsNullOrEmpty(string value)
     {
@@ -20,15 +20,15 @@ namespace Numerics
     /// <summary>
     /// Escapes an entry.
     /// </summary>
-    internal static string c31a800ce26c2234e5b46d6b1b64bee3b(string value)
+    internal static string Escape(string value)
     {
       return value.Replace("~", "~-").Replace("`", "~`");
     }
 
     /// <summary>
-    /// Undoes c31a800ce26c2234e5b46d6b1b64bee3b.
+    /// Undoes Escape.
     /// </summary>
-    internal static string ce998954221af20b3890ba92fbe438f9c(string value)
+    internal static string Unescape(string value)
     {
       return value.Replace("~`", "`").Replace("~-", "~");
     }
