@@ -206,7 +206,7 @@ namespace Numerics
 
         #region Drag Drop
         private System.Windows.Point container_PreviewDragStartPoint;
-        private bool isChecked = false;
+        private bool pastScrollThreshold = false;
         private ListBoxItem itemInBeingDragged, previousselectitem;
         private object MousetargetItem;
 
@@ -227,7 +227,7 @@ namespace Numerics
         {
             my_click_method();
 
-            isChecked = false;
+            pastScrollThreshold = false;
             this.itemInBeingDragged = null;
             this.MousetargetItem = null;
             this.previousselectitem = null;
@@ -243,14 +243,14 @@ namespace Numerics
             double sectionViewWidth = itemInBeingDragged.ActualWidth;
 
             // The first move past a fifth of the dragged strip's width only scrolls and sets
-            // isChecked, so the drag test below cannot run on that same event. Example: width 200
-            // gives a 40 pixel threshold.
-            if ((isChecked == false) && (Math.Abs(position.X - container_PreviewDragStartPoint.X) > sectionViewWidth / 5))
+            // pastScrollThreshold, so the drag test below cannot run on that same event. Example:
+            // width 200 gives a 40 pixel threshold.
+            if ((pastScrollThreshold == false) && (Math.Abs(position.X - container_PreviewDragStartPoint.X) > sectionViewWidth / 5))
             {
                 ScrollViewer viewer = EqualizerView.GetScrollViewer(this);
                 viewer.ScrollToHorizontalOffset(position.X);
 
-                isChecked = true;
+                pastScrollThreshold = true;
                 return;
             }
 
@@ -282,7 +282,7 @@ namespace Numerics
                 e.Handled = true;
 
                 // The drag loop takes the button release, so the next press starts afresh.
-                isChecked = false;
+                pastScrollThreshold = false;
                 itemInBeingDragged = null;
             }
         }
@@ -301,16 +301,16 @@ namespace Numerics
             if (e.Data.GetData("myFormat") == this && itemInBeingDragged != null)
             {
                 Point position = e.GetPosition(container);
-                ListBoxItem targetItem = GetItemIndex(container, position);
+                ListBoxItem targetItem = GetItemAt(container, position);
 
                 var inputStrips = StripList as FiltersCollection<InputStrip>;
                 if (inputStrips != null)
                 {
-                    SwapElement(container, inputStrips, (InputStrip)itemInBeingDragged.DataContext, targetItem, position);
+                    MoveStrip(container, inputStrips, (InputStrip)itemInBeingDragged.DataContext, targetItem, position);
                 }
                 else
                 {
-                    SwapElement(container, (ObservableCollection<OutputStrip>)StripList, (OutputStrip)itemInBeingDragged.DataContext, targetItem, position);
+                    MoveStrip(container, (ObservableCollection<OutputStrip>)StripList, (OutputStrip)itemInBeingDragged.DataContext, targetItem, position);
                 }
             }
         }
@@ -318,16 +318,16 @@ namespace Numerics
         /// <summary>
         /// Moves the dragged item to the slot under the pointer.
         /// </summary>
-        private void SwapElement<TVehicle>(ListBox listBox, ObservableCollection<TVehicle> vehicleCollection, TVehicle draggedVehicle, ListBoxItem draggedItem,
+        private void MoveStrip<TStrip>(ListBox listBox, ObservableCollection<TStrip> strips, TStrip draggedStrip, ListBoxItem targetItem,
         Point currentPosition)
         {
-            int oldIndex = vehicleCollection.IndexOf(draggedVehicle);
+            int oldIndex = strips.IndexOf(draggedStrip);
 
             int newIndex;
 
-            if (draggedItem != null)
+            if (targetItem != null)
             {
-                newIndex = listBox.ItemContainerGenerator.IndexFromContainer(draggedItem);
+                newIndex = listBox.ItemContainerGenerator.IndexFromContainer(targetItem);
             }
             else
             {
@@ -337,11 +337,11 @@ namespace Numerics
             // Both indexes must be in the list and differ; otherwise nothing moves.
             if ((oldIndex >= 0) && (newIndex >= 0) && (oldIndex != newIndex))
             {
-                Point intersection = draggedItem.TransformToAncestor(listBox).
+                Point intersection = targetItem.TransformToAncestor(listBox).
                     Transform(new Point(0, 0));
 
                 double shiftX = currentPosition.X - intersection.X;
-                double itemWidth = draggedItem.ActualWidth;
+                double itemWidth = targetItem.ActualWidth;
 
                 int shiftIndex = newIndex;//指定されていたら、上書き
                 // Past the target's midpoint the item lands after it when coming from the right;
@@ -367,16 +367,16 @@ namespace Numerics
                 }
 
                 // Clamps to 0..Count-1. Example: Count 5 and computed 5 gives 4.
-                shiftIndex = Math.Max(0, Math.Min(shiftIndex, vehicleCollection.Count - 1));
+                shiftIndex = Math.Max(0, Math.Min(shiftIndex, strips.Count - 1));
 
                 if (shiftIndex != oldIndex)
                 {
-                    vehicleCollection.Move(oldIndex, shiftIndex);
+                    strips.Move(oldIndex, shiftIndex);
                     // Reselecting and scrolling keeps the moved item visible and selected at its
                     // new place.
-                    listBox.SelectedItem = draggedVehicle;
+                    listBox.SelectedItem = draggedStrip;
 
-                    listBox.ScrollIntoView(draggedVehicle);
+                    listBox.ScrollIntoView(draggedStrip);
                 }
             }
         }
@@ -397,7 +397,7 @@ namespace Numerics
         /// Returns the ListBoxItem containing the visual hit at position, or null when nothing is
         /// hit.
         /// </summary>
-        private ListBoxItem GetItemIndex(ListBox listBox, Point position)
+        private ListBoxItem GetItemAt(ListBox listBox, Point position)
         {
             var hitTestResult = VisualTreeHelper.HitTest(listBox, position);
             if (hitTestResult == null)
@@ -425,7 +425,7 @@ namespace Numerics
             return null;
         }
 
-        private static bool isCrearChildren(DependencyObject parent)
+        private static bool IsAnimated(DependencyObject parent)
         {
             return ((FrameworkElement)parent).HasAnimatedProperties;
         }
