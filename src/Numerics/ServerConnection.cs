@@ -84,7 +84,7 @@ namespace Numerics {
                 isInput = info.isInput,
                 isActive = info.isActive,
                 channelGroup = info.channelGroup,
-                type = (AsioSampleType)(int)info.type,
+                type = (AsioSampleType)info.type,
                 name = info.name
             };
         }

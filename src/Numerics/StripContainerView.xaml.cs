@@ -32,7 +32,7 @@ namespace Numerics
                                                         new PropertyMetadata(null, OnStripListChanged));
         public object StripList
         {
-            get { return (object)GetValue(StripListProperty); }
+            get { return GetValue(StripListProperty); }
             set { SetValue(StripListProperty, value); }
         }
 
@@ -130,8 +130,7 @@ namespace Numerics
             this.InitWatch();
 
 
-            MainWindow mw = ((MainWindow)Application.Current.MainWindow);
-            mw.StripScroller.ScrollToRightEnd();
+            ((MainWindow)Application.Current.MainWindow).StripScroller.ScrollToRightEnd();
         }
 
         private void ButtonDelete_Click(object sender, RoutedEventArgs e)
@@ -216,8 +215,7 @@ namespace Numerics
         /// </summary>
         private void container_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            ListBox listbox = container;
-            container_PreviewDragStartPoint = e.GetPosition(listbox);
+            container_PreviewDragStartPoint = e.GetPosition(container);
 
             var src = (DependencyObject)e.OriginalSource;
             itemInBeingDragged = EqualizerView.IsInDragHandle(src) ? FindAncestor<ListBoxItem>(src) : null;
@@ -238,8 +236,7 @@ namespace Numerics
             if (itemInBeingDragged == null)
                 return;
 
-            ListBox listBox = container;
-            Point position = e.GetPosition(listBox);
+            Point position = e.GetPosition(container);
             double sectionViewWidth = itemInBeingDragged.ActualWidth;
 
             // The first move past a fifth of the dragged strip's width only scrolls and sets
@@ -258,7 +255,7 @@ namespace Numerics
             // pixels left of the press point; negative X never scrolls.
             if (position.X >= 0)
             {
-                if (position.X > listBox.ActualWidth - 10)
+                if (position.X > container.ActualWidth - 10)
                 {
                     ScrollViewer viewer = EqualizerView.GetScrollViewer(this);
                     viewer.ScrollToHorizontalOffset(position.X);
@@ -405,8 +402,7 @@ namespace Numerics
                 return null;
             }
 
-            var item = FindAncestor<ListBoxItem>((DependencyObject)hitTestResult.VisualHit);
-            return item;
+            return FindAncestor<ListBoxItem>((DependencyObject)hitTestResult.VisualHit);
         }
 
         /// <summary>

@@ -109,7 +109,7 @@ namespace Numerics
             TextBox textBox = dependencyObject as TextBox;
 
             // A value that is not a Boolean counts as false, which takes the unsubscribe branch.
-            if ((Boolean) (e.NewValue as Boolean? ?? default(Boolean)))
+            if (e.NewValue as Boolean? ?? default(Boolean))
             {
                textBox.GotKeyboardFocus += new KeyboardFocusChangedEventHandler(OnGotKeyboardFocus);
                textBox.PreviewMouseLeftButtonDown += new MouseButtonEventHandler(OnPreviewMouseLeftButtonDown);
