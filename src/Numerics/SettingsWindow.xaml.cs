@@ -10,7 +10,7 @@ using Fenvitro.Briverel.Properties;
 namespace Numerics
 {
     /// <summary>
-    /// Interaction logic for PreferencesView.xaml
+    /// Interaction logic for SettingsWindow.xaml
     /// </summary>
     internal sealed partial class SettingsWindow : Window, INotifyPropertyChanged
     {
