@@ -216,7 +216,7 @@ namespace Numerics
 
         private void ABX_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            new MainWindow2 { Owner = this }.Show();
+            new AbxWindow { Owner = this }.Show();
         }
 
         /// <summary>

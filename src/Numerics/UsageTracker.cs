@@ -26,7 +26,7 @@ namespace Numerics
         /// <summary>
         /// The licence mode found by the last check: 2 with a valid licence (full), 0 without
         /// (demo). App sets it by creating a LicenseScope at start, the licence window after each
-        /// change; MainWindow2.getMode and BiquadExportWindow.GetMode read it.
+        /// change; AbxWindow.getMode and BiquadExportWindow.GetMode read it.
         /// </summary>
         internal static int Mode;
 

@@ -16,7 +16,7 @@ using System.Security.Cryptography.X509Certificates;
 
 namespace Numerics
 {
-    internal sealed partial class MainWindow2 : Window, INotifyPropertyChanged
+    internal sealed partial class AbxWindow : Window, INotifyPropertyChanged
     {
         /// <summary>
         /// Cached config pair and the hidden X; activeConfig always refers to either
@@ -65,7 +65,7 @@ namespace Numerics
             }
         }
 
-        public MainWindow2()
+        public AbxWindow()
         {
 			// Set before InitializeComponent so that bindings created there read these values on
 			// first load.
