@@ -101,7 +101,7 @@ namespace Numerics
                 playPanel.IsEnabled = false;
 
 			// Update the buttons
-			showStartButton();
+			drawX();
 
 			// Initialize the messages for the first time
 			initMessage();
@@ -357,7 +357,7 @@ namespace Numerics
             selectedConfigA = configComboA.SelectedItem as Config;
             selectedConfigB = configComboB.SelectedItem as Config;
             // A new pair needs a new X drawn from it.
-            showStartButton();
+            drawX();
 
             if (configComboA.SelectedItem != null && configComboB.SelectedItem != null)
                 playPanel.IsEnabled = true;
@@ -391,7 +391,7 @@ namespace Numerics
         /// Draws the X of the round that starts, from the selected pair, so the first answer is
         /// scored against a real X; it is not played until the user asks for it.
         /// </summary>
-        void showStartButton()
+        void drawX()
         {
             if (rand.Next(2) > 0)
                 activeConfig = selectedConfigA;
