@@ -64,7 +64,7 @@ namespace BRIVEREL.Tests
         [Fact]
         public void PolarityFadesToTheInvertedSignalThenInvertsIt()
         {
-            var polarity = new PhaseShiftFilter { bufferSize = 4 };
+            var polarity = new PolarityFilter { bufferSize = 4 };
             polarity.Inverted = true;
 
             double[] fade = Process(polarity, Constant(4, 1.0)).data;

@@ -19,7 +19,7 @@ namespace Fenvitro.Briverel.Models
 
         private Numerics.GainRampFilter gainFilter;
         private Numerics.DelayFilter delay;
-        private Numerics.PhaseShiftFilter invertFilter;
+        private Numerics.PolarityFilter invertFilter;
         private ChainFilter<IIRFilter> iirChainFilter;
 
         [System.Xml.Serialization.XmlIgnore]
@@ -44,7 +44,7 @@ namespace Fenvitro.Briverel.Models
             delay = new Numerics.DelayFilter() { delayMs = 0 };
             chainFilter.Children.Add(delay);
 
-            invertFilter = new Numerics.PhaseShiftFilter() { Inverted = false };
+            invertFilter = new Numerics.PolarityFilter() { Inverted = false };
             chainFilter.Children.Add(invertFilter);
 
             iirChainFilter = new ChainFilter<IIRFilter>();

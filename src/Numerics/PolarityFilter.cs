@@ -7,9 +7,9 @@ using System;
 
 namespace Numerics
 {
-internal sealed class PhaseShiftFilter : IFilter, ITransfer
+internal sealed class PolarityFilter : IFilter, ITransfer
 {
-	public PhaseShiftFilter()
+	public PolarityFilter()
 		{
         workBuffer = new AudioBuffer();
         rtOutput = null;
