@@ -122,7 +122,7 @@ namespace Numerics
         Color color_Gold;
         Color color_Blue;
 
-        SolidColorBrush pinkBrush;
+        SolidColorBrush redBrush;
         SolidColorBrush orangeBrush;
         SolidColorBrush goldBrush;
         SolidColorBrush blueBrush;
@@ -142,8 +142,8 @@ namespace Numerics
             Color color_GoldDark = Color.FromRgb((byte)(color_Gold.R / 2), (byte)(color_Gold.G / 2), (byte)(color_Gold.B / 2));
             Color color_BlueDark = Color.FromRgb((byte)(color_Blue.R / 2), (byte)(color_Blue.G / 2), (byte)(color_Blue.B / 2));
 
-            pinkBrush = new SolidColorBrush(color_Red);
-            pinkBrush.Freeze();
+            redBrush = new SolidColorBrush(color_Red);
+            redBrush.Freeze();
             orangeBrush = new SolidColorBrush(color_Orange);
             orangeBrush.Freeze();
             goldBrush = new SolidColorBrush(color_Gold);
@@ -342,7 +342,7 @@ namespace Numerics
             // above -3 is orange, above -12 is gold, and anything else is blue.
             if (ValueMax > 0)  //red
             {
-                barGeometryDrawing.Brush = pinkBrush;
+                barGeometryDrawing.Brush = redBrush;
             }
             else if (ValueMax > -03)  //orange
             {
