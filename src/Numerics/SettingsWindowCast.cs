@@ -1,11 +1,11 @@
 namespace Numerics
 {
-  sealed class ItemCast
+  sealed class SettingsWindowCast
   {
     /// <summary>
     /// A hard cast to SettingsWindow; a value of another type throws InvalidCastException.
     /// </summary>
-    internal static SettingsWindow ToItem(object value)
+    internal static SettingsWindow ToSettingsWindow(object value)
     {
       return (SettingsWindow) value;
     }
