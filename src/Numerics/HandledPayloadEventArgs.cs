@@ -4,10 +4,10 @@ namespace Numerics {
     /// <summary>
     /// Carries a byte array by reference; a handler sets Handled to mark it as dealt with.
     /// </summary>
-    internal sealed class PayloadEventArgs2 : EventArgs {
+    internal sealed class HandledPayloadEventArgs : EventArgs {
         internal byte[] payload;
         internal bool handled = false;
-        internal PayloadEventArgs2(byte[] payload) {
+        internal HandledPayloadEventArgs(byte[] payload) {
             this.payload = payload;
         }
         public byte[] Payload {
