@@ -36,8 +36,7 @@ namespace Numerics {
 					// The new item's panel is appended at the bottom, then moved to the item's
 					// index.
 					if(Items.Count > 0) {
-						var newItem = e.NewItems[0];
-						AddItem(newItem);
+						AddItem(e.NewItems[0]);
 						MoveItem(Items.Count - 1, e.NewStartingIndex);
 					}
 					break;

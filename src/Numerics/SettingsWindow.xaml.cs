@@ -77,8 +77,7 @@ namespace Numerics
             Settings.Default.Save();
 
             // The window closes only after the autostart entry has been written.
-            Register r = MainWindow.singleton.register;
-            r.WriteAutoStartup(StartWhenWindowsStarts);
+            MainWindow.singleton.register.WriteAutoStartup(StartWhenWindowsStarts);
 
             Close();
         }
