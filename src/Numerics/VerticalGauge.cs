@@ -35,7 +35,7 @@ namespace Numerics
         }
 
         public static readonly DependencyProperty ValueProperty = DependencyProperty.Register("Value", typeof(double),
-            typeof(VerticalGauge), new FrameworkPropertyMetadata((double)0.5,
+            typeof(VerticalGauge), new FrameworkPropertyMetadata(0.5,
                 FrameworkPropertyMetadataOptions.AffectsRender,
                 new PropertyChangedCallback(OnValueChanged)));
 
@@ -50,7 +50,7 @@ namespace Numerics
         }
 
         public static readonly DependencyProperty ValueMaxProperty = DependencyProperty.Register("ValueMax", typeof(double),
-            typeof(VerticalGauge), new FrameworkPropertyMetadata((double)0.5,
+            typeof(VerticalGauge), new FrameworkPropertyMetadata(0.5,
                 FrameworkPropertyMetadataOptions.AffectsRender,
                 new PropertyChangedCallback(OnValueMaxChanged)));
 
@@ -65,7 +65,7 @@ namespace Numerics
         }
 
         public static readonly DependencyProperty MinimumProperty = DependencyProperty.Register("Minimum", typeof(double),
-            typeof(VerticalGauge), new FrameworkPropertyMetadata((double)0.0,
+            typeof(VerticalGauge), new FrameworkPropertyMetadata(0.0,
                 FrameworkPropertyMetadataOptions.AffectsRender,
                 new PropertyChangedCallback(OnValueMinimumChanged)));
 
@@ -80,7 +80,7 @@ namespace Numerics
         }
 
         public static readonly DependencyProperty MaximumProperty = DependencyProperty.Register("Maximum", typeof(double),
-            typeof(VerticalGauge), new FrameworkPropertyMetadata((double)1.0,
+            typeof(VerticalGauge), new FrameworkPropertyMetadata(1.0,
                 FrameworkPropertyMetadataOptions.AffectsRender,
                 new PropertyChangedCallback(OnValueMaximumChanged)));
 
@@ -220,8 +220,7 @@ namespace Numerics
             // The clip starts with zero height, so the lit bar stays hidden until the first frame
             // sets its height.
             barclip = new Rect(0, 0, borderWidth - 2, 0.0);
-            RectangleGeometry barbetClipGeo = new RectangleGeometry(barclip);
-            barbetDrawingGroup.ClipGeometry = barbetClipGeo;
+            barbetDrawingGroup.ClipGeometry = new RectangleGeometry(barclip);
 
             barclipDrawingGroup = new DrawingGroup();
 
@@ -325,8 +324,7 @@ namespace Numerics
             // Only the part of the gradient from the clip top downward is shown. This makes the
             // lit colours depend on position, not on the level.
             barclip = new Rect(1, gap, width, Math.Max(0, sizePPMBar.Height - 1));
-            RectangleGeometry barbetClipGeo = new RectangleGeometry(barclip);
-            barbetDrawingGroup.ClipGeometry = barbetClipGeo;
+            barbetDrawingGroup.ClipGeometry = new RectangleGeometry(barclip);
 
 
             // The peak marker uses the same mapping and clamping as the bar.
