@@ -10,7 +10,7 @@ using Fenvitro.Briverel.Properties;
 namespace Numerics
 {
     /// <summary>
-    /// Interaction logic for PreferencesView.xaml
+    /// Interaction logic for SettingsWindow.xaml
     /// </summary>
     internal sealed partial class SettingsWindow : Window, INotifyPropertyChanged
     {
@@ -77,8 +77,7 @@ namespace Numerics
             Settings.Default.Save();
 
             // The window closes only after the autostart entry has been written.
-            Register r = MainWindow.singleton.register;
-            r.WriteAutoStartup(StartWhenWindowsStarts);
+            MainWindow.singleton.register.WriteAutoStartup(StartWhenWindowsStarts);
 
             Close();
         }

@@ -35,7 +35,7 @@ namespace Numerics
         }
 
         public static readonly DependencyProperty ValueProperty = DependencyProperty.Register("Value", typeof(double),
-            typeof(VerticalGauge), new FrameworkPropertyMetadata((double)0.5,
+            typeof(VerticalGauge), new FrameworkPropertyMetadata(0.5,
                 FrameworkPropertyMetadataOptions.AffectsRender,
                 new PropertyChangedCallback(OnValueChanged)));
 
@@ -50,7 +50,7 @@ namespace Numerics
         }
 
         public static readonly DependencyProperty ValueMaxProperty = DependencyProperty.Register("ValueMax", typeof(double),
-            typeof(VerticalGauge), new FrameworkPropertyMetadata((double)0.5,
+            typeof(VerticalGauge), new FrameworkPropertyMetadata(0.5,
                 FrameworkPropertyMetadataOptions.AffectsRender,
                 new PropertyChangedCallback(OnValueMaxChanged)));
 
@@ -65,7 +65,7 @@ namespace Numerics
         }
 
         public static readonly DependencyProperty MinimumProperty = DependencyProperty.Register("Minimum", typeof(double),
-            typeof(VerticalGauge), new FrameworkPropertyMetadata((double)0.0,
+            typeof(VerticalGauge), new FrameworkPropertyMetadata(0.0,
                 FrameworkPropertyMetadataOptions.AffectsRender,
                 new PropertyChangedCallback(OnValueMinimumChanged)));
 
@@ -80,7 +80,7 @@ namespace Numerics
         }
 
         public static readonly DependencyProperty MaximumProperty = DependencyProperty.Register("Maximum", typeof(double),
-            typeof(VerticalGauge), new FrameworkPropertyMetadata((double)1.0,
+            typeof(VerticalGauge), new FrameworkPropertyMetadata(1.0,
                 FrameworkPropertyMetadataOptions.AffectsRender,
                 new PropertyChangedCallback(OnValueMaximumChanged)));
 
@@ -122,7 +122,7 @@ namespace Numerics
         Color color_Gold;
         Color color_Blue;
 
-        SolidColorBrush pinkBrush;
+        SolidColorBrush redBrush;
         SolidColorBrush orangeBrush;
         SolidColorBrush goldBrush;
         SolidColorBrush blueBrush;
@@ -142,8 +142,8 @@ namespace Numerics
             Color color_GoldDark = Color.FromRgb((byte)(color_Gold.R / 2), (byte)(color_Gold.G / 2), (byte)(color_Gold.B / 2));
             Color color_BlueDark = Color.FromRgb((byte)(color_Blue.R / 2), (byte)(color_Blue.G / 2), (byte)(color_Blue.B / 2));
 
-            pinkBrush = new SolidColorBrush(color_Red);
-            pinkBrush.Freeze();
+            redBrush = new SolidColorBrush(color_Red);
+            redBrush.Freeze();
             orangeBrush = new SolidColorBrush(color_Orange);
             orangeBrush.Freeze();
             goldBrush = new SolidColorBrush(color_Gold);
@@ -220,8 +220,7 @@ namespace Numerics
             // The clip starts with zero height, so the lit bar stays hidden until the first frame
             // sets its height.
             barclip = new Rect(0, 0, borderWidth - 2, 0.0);
-            RectangleGeometry barbetClipGeo = new RectangleGeometry(barclip);
-            barbetDrawingGroup.ClipGeometry = barbetClipGeo;
+            barbetDrawingGroup.ClipGeometry = new RectangleGeometry(barclip);
 
             barclipDrawingGroup = new DrawingGroup();
 
@@ -325,8 +324,7 @@ namespace Numerics
             // Only the part of the gradient from the clip top downward is shown. This makes the
             // lit colours depend on position, not on the level.
             barclip = new Rect(1, gap, width, Math.Max(0, sizePPMBar.Height - 1));
-            RectangleGeometry barbetClipGeo = new RectangleGeometry(barclip);
-            barbetDrawingGroup.ClipGeometry = barbetClipGeo;
+            barbetDrawingGroup.ClipGeometry = new RectangleGeometry(barclip);
 
 
             // The peak marker uses the same mapping and clamping as the bar.
@@ -342,7 +340,7 @@ namespace Numerics
             // above -3 is orange, above -12 is gold, and anything else is blue.
             if (ValueMax > 0)  //red
             {
-                barGeometryDrawing.Brush = pinkBrush;
+                barGeometryDrawing.Brush = redBrush;
             }
             else if (ValueMax > -03)  //orange
             {

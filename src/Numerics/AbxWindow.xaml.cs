@@ -16,7 +16,7 @@ using System.Security.Cryptography.X509Certificates;
 
 namespace Numerics
 {
-    internal sealed partial class MainWindow2 : Window, INotifyPropertyChanged
+    internal sealed partial class AbxWindow : Window, INotifyPropertyChanged
     {
         /// <summary>
         /// Cached config pair and the hidden X; activeConfig always refers to either
@@ -65,7 +65,7 @@ namespace Numerics
             }
         }
 
-        public MainWindow2()
+        public AbxWindow()
         {
 			// Set before InitializeComponent so that bindings created there read these values on
 			// first load.
@@ -101,7 +101,7 @@ namespace Numerics
                 playPanel.IsEnabled = false;
 
 			// Update the buttons
-			showStartButton();
+			drawX();
 
 			// Initialize the messages for the first time
 			initMessage();
@@ -357,7 +357,7 @@ namespace Numerics
             selectedConfigA = configComboA.SelectedItem as Config;
             selectedConfigB = configComboB.SelectedItem as Config;
             // A new pair needs a new X drawn from it.
-            showStartButton();
+            drawX();
 
             if (configComboA.SelectedItem != null && configComboB.SelectedItem != null)
                 playPanel.IsEnabled = true;
@@ -391,7 +391,7 @@ namespace Numerics
         /// Draws the X of the round that starts, from the selected pair, so the first answer is
         /// scored against a real X; it is not played until the user asks for it.
         /// </summary>
-        void showStartButton()
+        void drawX()
         {
             if (rand.Next(2) > 0)
                 activeConfig = selectedConfigA;
