@@ -14,7 +14,7 @@ using System.Windows.Media;
 namespace Numerics
 {
     /// <summary>
-    /// Interaction logic for eqview.xaml
+    /// Interaction logic for EqualizerView.xaml
     /// </summary>
     internal sealed partial class EqualizerView : UserControl, IWeakEventListener
     {
