@@ -473,7 +473,7 @@ namespace Numerics
         #endregion
 
         #region Etage d'un filtre d'ordre supérieur
-        public void SetNarrowBandPass(double centerFrequency, int order, int stage, int Fs)
+        public void SetButterworthLowPassStage(double centerFrequency, int order, int stage, int Fs)
         {
             double Omega = 2 * Math.PI * (centerFrequency / Fs);
             double alpha;
@@ -495,7 +495,7 @@ namespace Numerics
             setBiquadFilter(1, a1, a2, b0, b1, b2);
         }
 
-        public void SetNarrowBandStop(double centerFrequency, int order, int stage, int Fs)
+        public void SetButterworthHighPassStage(double centerFrequency, int order, int stage, int Fs)
         {
             double Omega = 2 * Math.PI * centerFrequency / Fs;
             double alpha;
@@ -539,8 +539,8 @@ namespace Numerics
         }
         #endregion
 
-        #region Filtre paramétrique passe bande
-        public void SetBandPass(double cutOffFrequency, double qFactor, int Fs)
+        #region Filtre paramétrique passe bas
+        public void SetLowPass(double cutOffFrequency, double qFactor, int Fs)
         {
             double Omega = 2 * Math.PI * cutOffFrequency / Fs;
             double Sin = Math.Sin(Omega);
@@ -561,8 +561,8 @@ namespace Numerics
         }
         #endregion
 
-        #region Filtre paramétrique coupe bande
-        public void SetBandStop(double cutOffFrequency, double qFactor, int Fs)
+        #region Filtre paramétrique passe haut
+        public void SetHighPass(double cutOffFrequency, double qFactor, int Fs)
         {
             double Omega = 2 * Math.PI * cutOffFrequency / Fs;
             double Sin = Math.Sin(Omega);
@@ -679,18 +679,18 @@ namespace Numerics
         #endregion
 
         #region Matching Method
-        public void SetThreePoleLowPass(double cutOffFrequency, double scale, double qFactor, int Fs)
+        public void SetMatchedLowPass(double cutOffFrequency, double scale, double qFactor, int Fs)
         {
-            DesignThreePoleLowPass(cutOffFrequency, qFactor, Fs);
+            DesignMatchedLowPass(cutOffFrequency, qFactor, Fs);
         }
 
-        public void SetThreePoleLowPassScaled(double cutOffFrequency, double scale, double qFactor, int Fs)
+        public void SetMatchedLowPassScaled(double cutOffFrequency, double scale, double qFactor, int Fs)
         {
-            DesignThreePoleLowPass(cutOffFrequency, qFactor / scale, Fs);
+            DesignMatchedLowPass(cutOffFrequency, qFactor / scale, Fs);
             setBiquadFilter(1, FeedbackA1, FeedbackA2, FeedforwardB0, FeedforwardB1, FeedforwardB2);
         }
 
-        public void DesignThreePoleLowPass(double cutOffFrequency, double qFactor, int Fs)
+        public void DesignMatchedLowPass(double cutOffFrequency, double qFactor, int Fs)
         {
             // Here af is 1/Q, and the analog denominator is s²/w0² + (1/Q)·s/w0 + 1, with the
             // highest power first.
@@ -719,7 +719,7 @@ namespace Numerics
             z_inverse_numerator[0] = 1;
             z_inverse_numerator[1] = -Complex.Exp(racine[1]);
 
-            Complex[] multiplicator = multitplyPoly(z_inverse_denominator, z_inverse_numerator);
+            Complex[] multiplicator = multiplyPoly(z_inverse_denominator, z_inverse_numerator);
 
             // The match points are 0, π/3 and 2π/3 rad/sample. The same values are used as the
             // analog ω and as the digital angle.
@@ -733,16 +733,16 @@ namespace Numerics
             analogDenominator[1] = new Complex(radianFreqTab[1], (double)0);
             analogDenominator[2] = new Complex(radianFreqTab[2], (double)0);
 
-            Complex[] coeffTab = evalueTFAtFrequencies(analogNumerator, analogDenominator, i_fTab);
+            Complex[] coeffTab = evalueAnalogTFAtFrequencies(analogNumerator, analogDenominator, i_fTab);
 
             Complex[] digitalNumerator = new Complex[1];
             digitalNumerator[0] = new Complex(1.0, (double)0);
 
-            Complex[] evalues = evalueTFAtFrequencies2(digitalNumerator, multiplicator, i_fTab);
+            Complex[] evalues = evalueDigitalTFAtFrequencies(digitalNumerator, multiplicator, i_fTab);
 
             // Only the magnitudes of the analog-to-digital ratio are kept. The three magnitudes
             // feed the closed-form numerator solution below.
-            double[] DP_coeffTab = convertComplexArrayToDouble(divideComplexArray(coeffTab, evalues));
+            double[] DP_coeffTab = convertComplexArrayToMagnitudes(divideComplexArray(coeffTab, evalues));
 
             b0_p = 0.5 * (DP_coeffTab[0] - Math.Sqrt(DP_coeffTab[0] * DP_coeffTab[0] - 2 * (DP_coeffTab[1] * DP_coeffTab[1]) + 2 * (DP_coeffTab[2] * DP_coeffTab[2])));
             b1_p = (3 * (DP_coeffTab[0] - b0_p) - Math.Sqrt(-3 * DP_coeffTab[0] * DP_coeffTab[0] + 12 * DP_coeffTab[1] * DP_coeffTab[1] - 6 * DP_coeffTab[0] * b0_p - 3 * b0_p * b0_p)) / 6;
@@ -796,7 +796,7 @@ namespace Numerics
         /// This is a polynomial product by convolution, so the result length is x.Length + y.Length
         /// − 1. Two first-order factors give three coefficients.
         /// </summary>
-        private Complex[] multitplyPoly(Complex[] x, Complex[] y)
+        private Complex[] multiplyPoly(Complex[] x, Complex[] y)
         {
             Complex[] tempPoly = new Complex[x.Length + y.Length - 1];
             for (int j = 0; j < tempPoly.Length; j++)
@@ -816,7 +816,7 @@ namespace Numerics
         /// Evaluates each polynomial at s = jω. Coefficients are ordered with the highest power
         /// first.
         /// </summary>
-        private Complex[] evalueTFAtFrequencies(Complex[] numerator, Complex[] denominator, double[] frequencyVector)
+        private Complex[] evalueAnalogTFAtFrequencies(Complex[] numerator, Complex[] denominator, double[] frequencyVector)
         {
             Complex numerateurComplex, denominatorComplex;
             Complex[] tab_tf = new Complex[frequencyVector.Length];
@@ -846,7 +846,7 @@ namespace Numerics
         /// <summary>
         /// This works like the method above but evaluates at e^{jω} instead of jω.
         /// </summary>
-        private Complex[] evalueTFAtFrequencies2(Complex[] numerator, Complex[] denominator, double[] frequencyVector)
+        private Complex[] evalueDigitalTFAtFrequencies(Complex[] numerator, Complex[] denominator, double[] frequencyVector)
         {
             Complex numerateurComplex, denominatorComplex;
             Complex[] tab_tf = new Complex[frequencyVector.Length];
@@ -891,7 +891,7 @@ namespace Numerics
             return ret;
         }
 
-        private double[] convertComplexArrayToDouble(Complex[] input)
+        private double[] convertComplexArrayToMagnitudes(Complex[] input)
         {
             double[] ret = new double[input.Length];
 

@@ -78,7 +78,7 @@ namespace BRIVEREL.Tests
             BiquadFilter butterworth = Filter(), onePole = Filter(), withQ = Filter();
             butterworth.SetButterworthLowPass(1000, Fs);
             onePole.SetOnePoleLowPass(1000, Fs);
-            withQ.SetBandPass(1000, 4, Fs);
+            withQ.SetLowPass(1000, 4, Fs);
 
             foreach (BiquadFilter f in new[] { butterworth, onePole, withQ })
             {
@@ -91,11 +91,11 @@ namespace BRIVEREL.Tests
         }
 
         [Fact]
-        public void ScaledThreePoleLowPassIsTheDesignAtQOverScale()
+        public void ScaledMatchedLowPassIsTheDesignAtQOverScale()
         {
             BiquadFilter design = Filter(), scaled = Filter();
-            design.DesignThreePoleLowPass(2000, 0.5, Fs);
-            scaled.SetThreePoleLowPassScaled(2000, 2, 1, Fs);
+            design.DesignMatchedLowPass(2000, 0.5, Fs);
+            scaled.SetMatchedLowPassScaled(2000, 2, 1, Fs);
 
             foreach (double f in new[] { 100.0, 2000, 10000 })
             {
@@ -110,7 +110,7 @@ namespace BRIVEREL.Tests
             BiquadFilter butterworth = Filter(), onePole = Filter(), withQ = Filter();
             butterworth.SetButterworthHighPass(1000, Fs);
             onePole.SetOnePoleHighPass(1000, Fs);
-            withQ.SetBandStop(1000, 4, Fs);
+            withQ.SetHighPass(1000, 4, Fs);
 
             foreach (BiquadFilter f in new[] { butterworth, onePole, withQ })
             {
@@ -170,8 +170,8 @@ namespace BRIVEREL.Tests
                 highPass[stage] = Filter();
                 if (stage < order / 2)
                 {
-                    lowPass[stage].SetNarrowBandPass(500, order, stage, Fs);
-                    highPass[stage].SetNarrowBandStop(2000, order, stage, Fs);
+                    lowPass[stage].SetButterworthLowPassStage(500, order, stage, Fs);
+                    highPass[stage].SetButterworthHighPassStage(2000, order, stage, Fs);
                 }
                 else
                 {

@@ -441,14 +441,14 @@ namespace Fenvitro.Briverel.Models
                 case Type.PeakingEq: s[0].SetPeakingEq(f, _peak, q, fs); return;
                 case Type.LowShelf: s[0].SetLowShelf(f, _peak, q, fs); return;
                 case Type.HighShelf: s[0].SetHighShelf(f, _peak, q, fs); return;
-                // SetBandPass / SetBandStop compute the second-order low-pass / high-pass of Q q.
-                case Type.LowPass: s[0].SetBandPass(f, q, fs); return;
-                case Type.HighPass: s[0].SetBandStop(f, q, fs); return;
+                // SetLowPass / SetHighPass compute the second-order low-pass / high-pass of Q q.
+                case Type.LowPass: s[0].SetLowPass(f, q, fs); return;
+                case Type.HighPass: s[0].SetHighPass(f, q, fs); return;
                 case Type.AllPass: s[0].SetAllPass(f, q, fs); return;
                 case Type.FirstOrderAllPass: s[0].SetFirstOrderAllPass(f, fs); return;
             }
 
-            // Butterworth cascade: SetNarrowBandPass / SetNarrowBandStop design the low-pass /
+            // Butterworth cascade: SetButterworthLowPassStage / SetButterworthHighPassStage design the low-pass /
             // high-pass stage of the given order with its pole pair's Q, and an odd order adds
             // the one-pole section.
             int order = butterworthOrder(_type);
@@ -458,8 +458,8 @@ namespace Fenvitro.Briverel.Models
             {
                 for (int stage = 0; stage < order / 2; stage++)
                 {
-                    if (highPass) s[k++].SetNarrowBandStop(f, order, stage, fs);
-                    else s[k++].SetNarrowBandPass(f, order, stage, fs);
+                    if (highPass) s[k++].SetButterworthHighPassStage(f, order, stage, fs);
+                    else s[k++].SetButterworthLowPassStage(f, order, stage, fs);
                 }
                 if (order % 2 == 1)
                 {
