@@ -382,7 +382,7 @@ namespace Numerics {
         }
         
         private void WidthOrHeight_GotFocus(object sender, System.Windows.RoutedEventArgs e) {
-            this.radioButtonCustom.IsChecked = ((bool?)(true));
+            this.radioButtonCustom.IsChecked = true;
         }
         
         private bool ValidateSize() {

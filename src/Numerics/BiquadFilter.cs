@@ -726,17 +726,17 @@ namespace Numerics
             double[] i_fTab = { 0, 1 * Math.PI / 3 , 2 * Math.PI / 3};
 
             Complex[] analogNumerator = new Complex[1];
-            analogNumerator[0] = new Complex(1.0, (double)0);
+            analogNumerator[0] = new Complex(1.0, 0);
 
             Complex[] analogDenominator = new Complex[radianFreqTab.Length];
-            analogDenominator[0] = new Complex(radianFreqTab[0], (double)0);
-            analogDenominator[1] = new Complex(radianFreqTab[1], (double)0);
-            analogDenominator[2] = new Complex(radianFreqTab[2], (double)0);
+            analogDenominator[0] = new Complex(radianFreqTab[0], 0);
+            analogDenominator[1] = new Complex(radianFreqTab[1], 0);
+            analogDenominator[2] = new Complex(radianFreqTab[2], 0);
 
             Complex[] coeffTab = evalueAnalogTFAtFrequencies(analogNumerator, analogDenominator, i_fTab);
 
             Complex[] digitalNumerator = new Complex[1];
-            digitalNumerator[0] = new Complex(1.0, (double)0);
+            digitalNumerator[0] = new Complex(1.0, 0);
 
             Complex[] evalues = evalueDigitalTFAtFrequencies(digitalNumerator, multiplicator, i_fTab);
 
@@ -774,7 +774,7 @@ namespace Numerics
             double discriminant = param_b * param_b - 4 * param_a * param_c;
 
             /* on calcule les racines suivant la valeur du discriminant */
-            if (discriminant < (double)0)
+            if (discriminant < 0)
             {
                 double rdisc = Math.Sqrt(-discriminant);
                 z[0] = (-param_b + new Complex(0, -rdisc)) / (2 * param_a);
@@ -823,14 +823,14 @@ namespace Numerics
 
             for (int i = 0; i < frequencyVector.Length; i++)
             {
-                numerateurComplex = (Complex)0d;
+                numerateurComplex = 0d;
                 for (int j = 0; j < numerator.Length ; j++)
                 {
                     Complex temp = new Complex(0, (frequencyVector[i]));
                     numerateurComplex = numerateurComplex + (Complex.Pow(temp, (numerator.Length - j - 1)) * numerator[j]);
                 }
 
-                denominatorComplex = (Complex)0;
+                denominatorComplex = 0;
                 for (int j = 0; j < denominator.Length; j++)
                 {
                     Complex temp = new Complex(0, (frequencyVector[i]));
@@ -853,14 +853,14 @@ namespace Numerics
 
             for (int i = 0; i < frequencyVector.Length; i++)
             {
-                numerateurComplex = (Complex)0;
+                numerateurComplex = 0;
                 for (int j = 0; j < numerator.Length; j++)
                 {
                     Complex temp = new Complex(0, (frequencyVector[i]));
                     numerateurComplex = numerateurComplex + (Complex.Pow(Complex.Exp(temp), (numerator.Length - j - 1)) * numerator[j]);
                 }
 
-                denominatorComplex = (Complex)0;
+                denominatorComplex = 0;
                 for (int j = 0; j < denominator.Length; j++)
                 {
                     Complex temp = new Complex(0, (frequencyVector[i]));

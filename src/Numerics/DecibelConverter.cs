@@ -11,7 +11,7 @@ namespace Numerics
       public static Double ToDecibels(Double amplitude)
       {
          // An amplitude of zero gives negative infinity, and a negative amplitude gives NaN.
-         return (Double) ((20 * System.Math.Log(amplitude)) / System.Math.Log(10));
+         return (20 * System.Math.Log(amplitude)) / System.Math.Log(10);
       }
       
       public static Double FromDecibels(Double decibels)
