@@ -39,7 +39,7 @@ namespace Numerics
         /// Old delay in samples that is waiting to be crossfaded out, or -1 when no change is
         /// pending.
         /// </summary>
-        private int _rt_readIndex = -1;
+        private int _rt_oldDelayInSamples = -1;
 
         public event EventHandler OnIsDirty;
         private LockObject _lockObject;
@@ -87,8 +87,8 @@ namespace Numerics
                         _loopBuffer[i] = 0;
 
                 //make sure realtime thread knows changes are on the way :-)
-                if(m_state == FilterState.State.Running && _rt_readIndex==-1)
-                    _rt_readIndex = _delayInSamples;
+                if(m_state == FilterState.State.Running && _rt_oldDelayInSamples==-1)
+                    _rt_oldDelayInSamples = _delayInSamples;
 
                 // This must come after the check above, which records the previous sample delay.
                 // Only the first change before the next processed buffer is recorded, so several
@@ -217,7 +217,7 @@ namespace Numerics
                         for (int i = 0; i < _loopBuffer.Length; i++)
                             _loopBuffer[i] = 0;
                         
-                        _rt_readIndex = -1; 
+                        _rt_oldDelayInSamples = -1; 
                     }
                 }
             }
@@ -246,8 +246,8 @@ namespace Numerics
 
             if (!_outputBuffersAreProcessed)
             {
-                // A delay change is pending, and _rt_readIndex holds the old delay.
-                if (_rt_readIndex != -1)
+                // A delay change is pending, and _rt_oldDelayInSamples holds the old delay.
+                if (_rt_oldDelayInSamples != -1)
                 {
 
                     if (inputBuffer == null)
@@ -269,8 +269,8 @@ namespace Numerics
                         // weights i/blend and (blend - i)/blend sum to 1, so at i = 8 of 32 the
                         // output is 0.25 new plus 0.75 old.
                         int blend = Math.Min(this.bufferSize, 32);
-                        RT_BlendWithLoopBuffer(_outputAudioBuffer.data, _delayInSamples,blend);
-                        RT_BlendWithLoopBuffer2(_outputAudioBuffer.data, _rt_readIndex, blend);
+                        RT_FadeInFromLoopBuffer(_outputAudioBuffer.data, _delayInSamples,blend);
+                        RT_FadeOutFromLoopBuffer(_outputAudioBuffer.data, _rt_oldDelayInSamples, blend);
 
                         _lastOutputBuffer = _outputAudioBuffer;
                     }
@@ -284,7 +284,7 @@ namespace Numerics
                         _loopWriteIndex -= _loopBuffer.Length;
 
                     // The crossfade is done, so a later change can record a new old delay.
-                    _rt_readIndex = -1;
+                    _rt_oldDelayInSamples = -1;
 
                 }
                 else if (_delayInSamples == 0)
@@ -518,7 +518,7 @@ namespace Numerics
         /// <summary>
         /// Overwrites the first samples of the output with a fade-in of the samples at the given delay.
         /// </summary>
-        private void RT_BlendWithLoopBuffer(double[] output, int delayInSamples, int blendLength)
+        private void RT_FadeInFromLoopBuffer(double[] output, int delayInSamples, int blendLength)
         {
             int firstPart, secondPart;
             // Overwrites the output. The weights rise from 0 to (blend - 1)/blend.
@@ -548,10 +548,10 @@ namespace Numerics
         /// <summary>
         /// Adds a fade-out of the samples at the given delay to the first samples of the output.
         /// </summary>
-        private void RT_BlendWithLoopBuffer2(double[] output, int delayInSamples, int blendLength)
+        private void RT_FadeOutFromLoopBuffer(double[] output, int delayInSamples, int blendLength)
         {
             int firstPart, secondPart;
-            // Adds onto what RT_BlendWithLoopBuffer wrote, so it must run second. The weights fall
+            // Adds onto what RT_FadeInFromLoopBuffer wrote, so it must run second. The weights fall
             // from 1 to 1/blend.
             int start = _loopWriteIndex - delayInSamples;
             if (start < 0)
