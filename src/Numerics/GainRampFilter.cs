@@ -15,7 +15,7 @@ namespace Numerics
 		// attributs
 		private const int TRANSITION_LENGTH = 32;
 		
-		private double _value;
+		private double _gainDb;
 
 		private double _linearValue;
 
@@ -61,17 +61,17 @@ namespace Numerics
 		// En dbFS
 		public double GainDb
 		{
-			get {return _value; }
+			get {return _gainDb; }
 			// The value is rounded to one decimal, then clamped to -100..15 dB. For example, 17.26
 			// becomes 17.3, then 15.
 			set 
 			{
                 // actualisation valeur
-				_value = verifyRange(value,-100,15,1);
+				_gainDb = verifyRange(value,-100,15,1);
 
 				// set _linearvalue
-				if (lockObject != null) { lock (lockObject) { RT_value = _value; } }
-				else				    { RT_value = _value;                     }
+				if (lockObject != null) { lock (lockObject) { RT_gainDb = _gainDb; } }
+				else				    { RT_gainDb = _gainDb;                     }
 
 
 				// update graphic
@@ -80,7 +80,7 @@ namespace Numerics
 		}
 
 		// calcul du facteur linéaire et de la rampe de transition
-		private double RT_value
+		private double RT_gainDb
 		{
 			set
 			{
