@@ -373,7 +373,7 @@ namespace Numerics
             Offset(values, -min / (max - min));
         }
 
-        public static void ApplyScalarTransform(ComplexDouble[] values)
+        public static void Reciprocal(ComplexDouble[] values)
         {
             for (int i = 0; i < values.Length; i++)
             {
@@ -381,7 +381,7 @@ namespace Numerics
                 values[i] = ComplexDouble.Divide(ComplexDouble.FromReal(1d), values[i]);
             }
         }
-        public static void ApplyScalarTransform(ComplexSingle[] values)
+        public static void Reciprocal(ComplexSingle[] values)
         {
             for (int i = 0; i < values.Length; i++)
             {
