@@ -79,10 +79,10 @@ namespace Numerics {
                 System.Text.StringBuilder builder = new System.Text.StringBuilder();
                 if (this._addComments) {
                     builder.AppendLine("# Sample rate: " + this._samplingRate + " Hz");
-                    if (this.GetIndex() == 1) {
+                    if (this.GetExportFormat() == 1) {
                         builder.AppendLine("# b0 b1 b2 a1 a2");
                     }
-                    else if (this.GetIndex() == 2) {
+                    else if (this.GetExportFormat() == 2) {
                         builder.AppendLine("# b0 b1 b2 a0 a1 a2");
                     }
                     if (this._invertA1A2) {
@@ -98,7 +98,7 @@ namespace Numerics {
                     string b2 = sections[i].b2.ToString("R", CultureInfo.InvariantCulture);
                     string a1 = (this._invertA1A2 ? -sections[i].a1 : sections[i].a1).ToString("R", CultureInfo.InvariantCulture);
                     string a2 = (this._invertA1A2 ? -sections[i].a2 : sections[i].a2).ToString("R", CultureInfo.InvariantCulture);
-                    if (this.GetIndex() == 0) {
+                    if (this.GetExportFormat() == 0) {
                         builder.AppendLine("biquad" + (i + 1) + ",");
                         builder.AppendLine("b0=" + b0 + ",");
                         builder.AppendLine("b1=" + b1 + ",");
@@ -106,7 +106,7 @@ namespace Numerics {
                         builder.AppendLine("a1=" + a1 + ",");
                         builder.AppendLine("a2=" + a2 + (i + 1 < sections.Count ? "," : ""));
                     }
-                    else if (this.GetIndex() == 1) {
+                    else if (this.GetExportFormat() == 1) {
                         builder.AppendLine(b0 + "\t" + b1 + "\t" + b2 + "\t" + a1 + "\t" + a2);
                     }
                     else {
@@ -216,7 +216,7 @@ namespace Numerics {
         /// </summary>
         [System.Diagnostics.DebuggerStepThroughAttribute()]
         [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        private int GetIndex() {
+        private int GetExportFormat() {
             return this._exportFormatIndex;
         }
         
