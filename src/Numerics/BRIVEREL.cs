@@ -136,7 +136,7 @@ namespace Numerics {
     }
     internal delegate void StatusChangedHandler(object sender, DriverEventArgs e);
     [global::System.Flags]
-    internal enum AccessRights2 {
+    internal enum FileAccessFlags {
         None = 0,
         Read = 1,
         Write = 2,
