@@ -26,9 +26,9 @@ namespace Numerics
         private double x0;
         private double x1;
         private int processCoefIndex;
-        private AudioBuffer my_positiveOutputBuffer;
-        private AudioBuffer my_negativeOutputBuffer;
-        private bool reseted;
+        private AudioBuffer my_localOutputBuffer;
+        private AudioBuffer my_outputBufferRef;
+        private bool outputIsProcessed;
 
         //observer
         private List<IFilter> my_parents = new List<IFilter>();
@@ -47,9 +47,9 @@ namespace Numerics
 		    my_b1 = 0;
 		    my_b2 = 0;
 		    processCoefIndex = 0;
-            my_positiveOutputBuffer = new AudioBuffer();
-            my_negativeOutputBuffer = null;
-            reseted = false;
+            my_localOutputBuffer = new AudioBuffer();
+            my_outputBufferRef = null;
+            outputIsProcessed = false;
 	    }
 
         #region "Properties"
@@ -120,7 +120,7 @@ namespace Numerics
                 my_bufferSize = value;
                 // Setting the size reallocates the output array, which discards the previous
                 // samples. Input buffers must then match this new length.
-                my_positiveOutputBuffer.data = new double[this.my_bufferSize];
+                my_localOutputBuffer.data = new double[this.my_bufferSize];
             }
         }
 
@@ -161,7 +161,7 @@ namespace Numerics
 
         public void RT_ResetOutputBuffers()
         {
-            reseted = false;
+            outputIsProcessed = false;
         }
 
         /// <summary>
@@ -171,15 +171,15 @@ namespace Numerics
         /// </summary>
         public void RT_ProcessBuffer(AudioBuffer inputBuffer, out AudioBuffer outputBuffer)
         {
-            // The reseted flag is set after the first call in a cycle, whether the input was null
-            // or not. That first call decides the output for the whole cycle.
-            if (!reseted)
+            // The outputIsProcessed flag is set after the first call in a cycle, whether the
+            // input was null or not. That first call decides the output for the whole cycle.
+            if (!outputIsProcessed)
             {
                 if (inputBuffer == null)
                 {
                     // A null input clears the history and drops any ramp that is in progress, so
                     // the next non-null buffer starts from silence with the current coefficients.
-                    my_negativeOutputBuffer = null;
+                    my_outputBufferRef = null;
                     x0 = 0;
                     x1 = 0;
                     processCoefIndex = 0;
@@ -187,7 +187,7 @@ namespace Numerics
                 else
                 {
                     double[] Input = inputBuffer.data;
-                    double[] Output = my_positiveOutputBuffer.data;
+                    double[] Output = my_localOutputBuffer.data;
 
                     int localBufferSize = this.bufferSize;
                     // The input length must equal bufferSize. That is the length the output array
@@ -210,7 +210,7 @@ namespace Numerics
                             // upstream node sees.
                             if (local_b0 == 1 && local_b1 == 0 && local_b2 == 0 && local_a1 == 0 && local_a2 == 0)
                             {
-                                my_negativeOutputBuffer = inputBuffer;
+                                my_outputBufferRef = inputBuffer;
                             }
                             else
                             {
@@ -219,7 +219,7 @@ namespace Numerics
 
                                 // The output carries the input gain unchanged. The filter only
                                 // shapes the samples and leaves the separate gain field alone.
-                                my_positiveOutputBuffer.gain = inputBuffer.gain;
+                                my_localOutputBuffer.gain = inputBuffer.gain;
 
                                 // This is transposed direct form II. x0 and x1 hold the two
                                 // delayed partial sums, and a1 and a2 are subtracted, so they are
@@ -238,7 +238,7 @@ namespace Numerics
                                 // half-processed one.
                                 x0 = local_x0;
                                 x1 = local_x1;
-                                my_negativeOutputBuffer = my_positiveOutputBuffer;
+                                my_outputBufferRef = my_localOutputBuffer;
                             }
                             #endregion
                         }
@@ -251,7 +251,7 @@ namespace Numerics
                             int local_processCoefIndex = processCoefIndex;
                             int local_bufferSize = this.bufferSize;
 
-                            my_positiveOutputBuffer.gain = inputBuffer.gain;
+                            my_localOutputBuffer.gain = inputBuffer.gain;
 
                             for (int i = 0; i < local_bufferSize; i++)
                             {
@@ -275,7 +275,7 @@ namespace Numerics
                             // A ramp can span several buffers. If bufferSize is under 32, the
                             // index that is saved here carries the ramp into the next call.
                             processCoefIndex = local_processCoefIndex;
-                            my_negativeOutputBuffer = my_positiveOutputBuffer;
+                            my_outputBufferRef = my_localOutputBuffer;
                             #endregion
                         }
                  }
@@ -285,10 +285,10 @@ namespace Numerics
                  }
              }
 
-             reseted = true;
+             outputIsProcessed = true;
          }
 
-           outputBuffer = my_negativeOutputBuffer;
+           outputBuffer = my_outputBufferRef;
          }
 
         public void getTransfertFunction(double[] frequencies, out PolarComplex[] out_transfer)
@@ -323,18 +323,18 @@ namespace Numerics
                     // evaluate z⁻¹ and z⁻² on the unit circle.
                     double phi = omega * to, cphi = Math.Cos(phi), cphi2 = 2.0 * cphi * cphi - 1.0, sphi = Math.Sin(phi), sphi2 = 2.0 * sphi * cphi;
 
-                    // realNum and imNum are built from the feedback terms and realDen and imDen
+                    // realDen and imDen are built from the feedback terms and realNum and imNum
                     // from the feedforward terms. The amplitude below divides the second by the
                     // first, giving |B|/|A|.
-                    double realNum = 1.0 + local_a1 * cphi + local_a2 * cphi2;
-                    double imNum = local_a1 * sphi + local_a2 * sphi2;
-                    double realDen = local_b0 + local_b1 * cphi + local_b2 * cphi2;
-                    double imDen = local_b1 * sphi + local_b2 * sphi2;
+                    double realDen = 1.0 + local_a1 * cphi + local_a2 * cphi2;
+                    double imDen = local_a1 * sphi + local_a2 * sphi2;
+                    double realNum = local_b0 + local_b1 * cphi + local_b2 * cphi2;
+                    double imNum = local_b1 * sphi + local_b2 * sphi2;
 
-                    result[w].amplitude = Math.Sqrt((realDen * realDen + imDen * imDen) / (realNum * realNum + imNum * imNum));
+                    result[w].amplitude = Math.Sqrt((realNum * realNum + imNum * imNum) / (realDen * realDen + imDen * imDen));
                     // The phase is in degrees and equals arg(B) − arg(A), so it lies in (−360,
                     // 360) before unwrapping.
-                    result[w].phase = (Math.Atan2(imDen, realDen) - Math.Atan2(imNum, realNum)) * 180 / Math.PI;
+                    result[w].phase = (Math.Atan2(imNum, realNum) - Math.Atan2(imDen, realDen)) * 180 / Math.PI;
                 }
 
                 // unwrapphase
