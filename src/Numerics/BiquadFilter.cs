@@ -26,9 +26,9 @@ namespace Numerics
         private double x0;
         private double x1;
         private int processCoefIndex;
-        private AudioBuffer my_positiveOutputBuffer;
-        private AudioBuffer my_negativeOutputBuffer;
-        private bool reseted;
+        private AudioBuffer my_localOutputBuffer;
+        private AudioBuffer my_outputBufferRef;
+        private bool outputIsProcessed;
 
         //observer
         private List<IFilter> my_parents = new List<IFilter>();
@@ -47,9 +47,9 @@ namespace Numerics
 		    my_b1 = 0;
 		    my_b2 = 0;
 		    processCoefIndex = 0;
-            my_positiveOutputBuffer = new AudioBuffer();
-            my_negativeOutputBuffer = null;
-            reseted = false;
+            my_localOutputBuffer = new AudioBuffer();
+            my_outputBufferRef = null;
+            outputIsProcessed = false;
 	    }
 
         #region "Properties"
@@ -120,7 +120,7 @@ namespace Numerics
                 my_bufferSize = value;
                 // Setting the size reallocates the output array, which discards the previous
                 // samples. Input buffers must then match this new length.
-                my_positiveOutputBuffer.data = new double[this.my_bufferSize];
+                my_localOutputBuffer.data = new double[this.my_bufferSize];
             }
         }
 
@@ -161,7 +161,7 @@ namespace Numerics
 
         public void RT_ResetOutputBuffers()
         {
-            reseted = false;
+            outputIsProcessed = false;
         }
 
         /// <summary>
@@ -171,15 +171,15 @@ namespace Numerics
         /// </summary>
         public void RT_ProcessBuffer(AudioBuffer inputBuffer, out AudioBuffer outputBuffer)
         {
-            // The reseted flag is set after the first call in a cycle, whether the input was null
-            // or not. That first call decides the output for the whole cycle.
-            if (!reseted)
+            // The outputIsProcessed flag is set after the first call in a cycle, whether the
+            // input was null or not. That first call decides the output for the whole cycle.
+            if (!outputIsProcessed)
             {
                 if (inputBuffer == null)
                 {
                     // A null input clears the history and drops any ramp that is in progress, so
                     // the next non-null buffer starts from silence with the current coefficients.
-                    my_negativeOutputBuffer = null;
+                    my_outputBufferRef = null;
                     x0 = 0;
                     x1 = 0;
                     processCoefIndex = 0;
@@ -187,7 +187,7 @@ namespace Numerics
                 else
                 {
                     double[] Input = inputBuffer.data;
-                    double[] Output = my_positiveOutputBuffer.data;
+                    double[] Output = my_localOutputBuffer.data;
 
                     int localBufferSize = this.bufferSize;
                     // The input length must equal bufferSize. That is the length the output array
@@ -210,7 +210,7 @@ namespace Numerics
                             // upstream node sees.
                             if (local_b0 == 1 && local_b1 == 0 && local_b2 == 0 && local_a1 == 0 && local_a2 == 0)
                             {
-                                my_negativeOutputBuffer = inputBuffer;
+                                my_outputBufferRef = inputBuffer;
                             }
                             else
                             {
@@ -219,7 +219,7 @@ namespace Numerics
 
                                 // The output carries the input gain unchanged. The filter only
                                 // shapes the samples and leaves the separate gain field alone.
-                                my_positiveOutputBuffer.gain = inputBuffer.gain;
+                                my_localOutputBuffer.gain = inputBuffer.gain;
 
                                 // This is transposed direct form II. x0 and x1 hold the two
                                 // delayed partial sums, and a1 and a2 are subtracted, so they are
@@ -238,7 +238,7 @@ namespace Numerics
                                 // half-processed one.
                                 x0 = local_x0;
                                 x1 = local_x1;
-                                my_negativeOutputBuffer = my_positiveOutputBuffer;
+                                my_outputBufferRef = my_localOutputBuffer;
                             }
                             #endregion
                         }
@@ -251,7 +251,7 @@ namespace Numerics
                             int local_processCoefIndex = processCoefIndex;
                             int local_bufferSize = this.bufferSize;
 
-                            my_positiveOutputBuffer.gain = inputBuffer.gain;
+                            my_localOutputBuffer.gain = inputBuffer.gain;
 
                             for (int i = 0; i < local_bufferSize; i++)
                             {
@@ -275,7 +275,7 @@ namespace Numerics
                             // A ramp can span several buffers. If bufferSize is under 32, the
                             // index that is saved here carries the ramp into the next call.
                             processCoefIndex = local_processCoefIndex;
-                            my_negativeOutputBuffer = my_positiveOutputBuffer;
+                            my_outputBufferRef = my_localOutputBuffer;
                             #endregion
                         }
                  }
@@ -285,10 +285,10 @@ namespace Numerics
                  }
              }
 
-             reseted = true;
+             outputIsProcessed = true;
          }
 
-           outputBuffer = my_negativeOutputBuffer;
+           outputBuffer = my_outputBufferRef;
          }
 
         public void getTransfertFunction(double[] frequencies, out PolarComplex[] out_transfer)
@@ -323,18 +323,18 @@ namespace Numerics
                     // evaluate z⁻¹ and z⁻² on the unit circle.
                     double phi = omega * to, cphi = Math.Cos(phi), cphi2 = 2.0 * cphi * cphi - 1.0, sphi = Math.Sin(phi), sphi2 = 2.0 * sphi * cphi;
 
-                    // realNum and imNum are built from the feedback terms and realDen and imDen
+                    // realDen and imDen are built from the feedback terms and realNum and imNum
                     // from the feedforward terms. The amplitude below divides the second by the
                     // first, giving |B|/|A|.
-                    double realNum = 1.0 + local_a1 * cphi + local_a2 * cphi2;
-                    double imNum = local_a1 * sphi + local_a2 * sphi2;
-                    double realDen = local_b0 + local_b1 * cphi + local_b2 * cphi2;
-                    double imDen = local_b1 * sphi + local_b2 * sphi2;
+                    double realDen = 1.0 + local_a1 * cphi + local_a2 * cphi2;
+                    double imDen = local_a1 * sphi + local_a2 * sphi2;
+                    double realNum = local_b0 + local_b1 * cphi + local_b2 * cphi2;
+                    double imNum = local_b1 * sphi + local_b2 * sphi2;
 
-                    result[w].amplitude = Math.Sqrt((realDen * realDen + imDen * imDen) / (realNum * realNum + imNum * imNum));
+                    result[w].amplitude = Math.Sqrt((realNum * realNum + imNum * imNum) / (realDen * realDen + imDen * imDen));
                     // The phase is in degrees and equals arg(B) − arg(A), so it lies in (−360,
                     // 360) before unwrapping.
-                    result[w].phase = (Math.Atan2(imDen, realDen) - Math.Atan2(imNum, realNum)) * 180 / Math.PI;
+                    result[w].phase = (Math.Atan2(imNum, realNum) - Math.Atan2(imDen, realDen)) * 180 / Math.PI;
                 }
 
                 // unwrapphase
@@ -473,7 +473,7 @@ namespace Numerics
         #endregion
 
         #region Etage d'un filtre d'ordre supérieur
-        public void SetNarrowBandPass(double centerFrequency, int order, int stage, int Fs)
+        public void SetButterworthLowPassStage(double centerFrequency, int order, int stage, int Fs)
         {
             double Omega = 2 * Math.PI * (centerFrequency / Fs);
             double alpha;
@@ -495,7 +495,7 @@ namespace Numerics
             setBiquadFilter(1, a1, a2, b0, b1, b2);
         }
 
-        public void SetNarrowBandStop(double centerFrequency, int order, int stage, int Fs)
+        public void SetButterworthHighPassStage(double centerFrequency, int order, int stage, int Fs)
         {
             double Omega = 2 * Math.PI * centerFrequency / Fs;
             double alpha;
@@ -539,8 +539,8 @@ namespace Numerics
         }
         #endregion
 
-        #region Filtre paramétrique passe bande
-        public void SetBandPass(double cutOffFrequency, double qFactor, int Fs)
+        #region Filtre paramétrique passe bas
+        public void SetLowPass(double cutOffFrequency, double qFactor, int Fs)
         {
             double Omega = 2 * Math.PI * cutOffFrequency / Fs;
             double Sin = Math.Sin(Omega);
@@ -561,8 +561,8 @@ namespace Numerics
         }
         #endregion
 
-        #region Filtre paramétrique coupe bande
-        public void SetBandStop(double cutOffFrequency, double qFactor, int Fs)
+        #region Filtre paramétrique passe haut
+        public void SetHighPass(double cutOffFrequency, double qFactor, int Fs)
         {
             double Omega = 2 * Math.PI * cutOffFrequency / Fs;
             double Sin = Math.Sin(Omega);
@@ -679,18 +679,18 @@ namespace Numerics
         #endregion
 
         #region Matching Method
-        public void SetThreePoleLowPass(double cutOffFrequency, double scale, double qFactor, int Fs)
+        public void SetMatchedLowPass(double cutOffFrequency, double scale, double qFactor, int Fs)
         {
-            DesignThreePoleLowPass(cutOffFrequency, qFactor, Fs);
+            DesignMatchedLowPass(cutOffFrequency, qFactor, Fs);
         }
 
-        public void SetThreePoleLowPassScaled(double cutOffFrequency, double scale, double qFactor, int Fs)
+        public void SetMatchedLowPassScaled(double cutOffFrequency, double scale, double qFactor, int Fs)
         {
-            DesignThreePoleLowPass(cutOffFrequency, qFactor / scale, Fs);
+            DesignMatchedLowPass(cutOffFrequency, qFactor / scale, Fs);
             setBiquadFilter(1, FeedbackA1, FeedbackA2, FeedforwardB0, FeedforwardB1, FeedforwardB2);
         }
 
-        public void DesignThreePoleLowPass(double cutOffFrequency, double qFactor, int Fs)
+        public void DesignMatchedLowPass(double cutOffFrequency, double qFactor, int Fs)
         {
             // Here af is 1/Q, and the analog denominator is s²/w0² + (1/Q)·s/w0 + 1, with the
             // highest power first.
@@ -719,30 +719,30 @@ namespace Numerics
             z_inverse_numerator[0] = 1;
             z_inverse_numerator[1] = -Complex.Exp(racine[1]);
 
-            Complex[] multiplicator = multitplyPoly(z_inverse_denominator, z_inverse_numerator);
+            Complex[] multiplicator = multiplyPoly(z_inverse_denominator, z_inverse_numerator);
 
             // The match points are 0, π/3 and 2π/3 rad/sample. The same values are used as the
             // analog ω and as the digital angle.
             double[] i_fTab = { 0, 1 * Math.PI / 3 , 2 * Math.PI / 3};
 
             Complex[] analogNumerator = new Complex[1];
-            analogNumerator[0] = new Complex(1.0, (double)0);
+            analogNumerator[0] = new Complex(1.0, 0);
 
             Complex[] analogDenominator = new Complex[radianFreqTab.Length];
-            analogDenominator[0] = new Complex(radianFreqTab[0], (double)0);
-            analogDenominator[1] = new Complex(radianFreqTab[1], (double)0);
-            analogDenominator[2] = new Complex(radianFreqTab[2], (double)0);
+            analogDenominator[0] = new Complex(radianFreqTab[0], 0);
+            analogDenominator[1] = new Complex(radianFreqTab[1], 0);
+            analogDenominator[2] = new Complex(radianFreqTab[2], 0);
 
-            Complex[] coeffTab = evalueTFAtFrequencies(analogNumerator, analogDenominator, i_fTab);
+            Complex[] coeffTab = evalueAnalogTFAtFrequencies(analogNumerator, analogDenominator, i_fTab);
 
             Complex[] digitalNumerator = new Complex[1];
-            digitalNumerator[0] = new Complex(1.0, (double)0);
+            digitalNumerator[0] = new Complex(1.0, 0);
 
-            Complex[] evalues = evalueTFAtFrequencies2(digitalNumerator, multiplicator, i_fTab);
+            Complex[] evalues = evalueDigitalTFAtFrequencies(digitalNumerator, multiplicator, i_fTab);
 
             // Only the magnitudes of the analog-to-digital ratio are kept. The three magnitudes
             // feed the closed-form numerator solution below.
-            double[] DP_coeffTab = convertComplexArrayToDouble(divideComplexArray(coeffTab, evalues));
+            double[] DP_coeffTab = convertComplexArrayToMagnitudes(divideComplexArray(coeffTab, evalues));
 
             b0_p = 0.5 * (DP_coeffTab[0] - Math.Sqrt(DP_coeffTab[0] * DP_coeffTab[0] - 2 * (DP_coeffTab[1] * DP_coeffTab[1]) + 2 * (DP_coeffTab[2] * DP_coeffTab[2])));
             b1_p = (3 * (DP_coeffTab[0] - b0_p) - Math.Sqrt(-3 * DP_coeffTab[0] * DP_coeffTab[0] + 12 * DP_coeffTab[1] * DP_coeffTab[1] - 6 * DP_coeffTab[0] * b0_p - 3 * b0_p * b0_p)) / 6;
@@ -774,7 +774,7 @@ namespace Numerics
             double discriminant = param_b * param_b - 4 * param_a * param_c;
 
             /* on calcule les racines suivant la valeur du discriminant */
-            if (discriminant < (double)0)
+            if (discriminant < 0)
             {
                 double rdisc = Math.Sqrt(-discriminant);
                 z[0] = (-param_b + new Complex(0, -rdisc)) / (2 * param_a);
@@ -796,7 +796,7 @@ namespace Numerics
         /// This is a polynomial product by convolution, so the result length is x.Length + y.Length
         /// − 1. Two first-order factors give three coefficients.
         /// </summary>
-        private Complex[] multitplyPoly(Complex[] x, Complex[] y)
+        private Complex[] multiplyPoly(Complex[] x, Complex[] y)
         {
             Complex[] tempPoly = new Complex[x.Length + y.Length - 1];
             for (int j = 0; j < tempPoly.Length; j++)
@@ -816,21 +816,21 @@ namespace Numerics
         /// Evaluates each polynomial at s = jω. Coefficients are ordered with the highest power
         /// first.
         /// </summary>
-        private Complex[] evalueTFAtFrequencies(Complex[] numerator, Complex[] denominator, double[] frequencyVector)
+        private Complex[] evalueAnalogTFAtFrequencies(Complex[] numerator, Complex[] denominator, double[] frequencyVector)
         {
             Complex numerateurComplex, denominatorComplex;
             Complex[] tab_tf = new Complex[frequencyVector.Length];
 
             for (int i = 0; i < frequencyVector.Length; i++)
             {
-                numerateurComplex = (Complex)0d;
+                numerateurComplex = 0d;
                 for (int j = 0; j < numerator.Length ; j++)
                 {
                     Complex temp = new Complex(0, (frequencyVector[i]));
                     numerateurComplex = numerateurComplex + (Complex.Pow(temp, (numerator.Length - j - 1)) * numerator[j]);
                 }
 
-                denominatorComplex = (Complex)0;
+                denominatorComplex = 0;
                 for (int j = 0; j < denominator.Length; j++)
                 {
                     Complex temp = new Complex(0, (frequencyVector[i]));
@@ -846,21 +846,21 @@ namespace Numerics
         /// <summary>
         /// This works like the method above but evaluates at e^{jω} instead of jω.
         /// </summary>
-        private Complex[] evalueTFAtFrequencies2(Complex[] numerator, Complex[] denominator, double[] frequencyVector)
+        private Complex[] evalueDigitalTFAtFrequencies(Complex[] numerator, Complex[] denominator, double[] frequencyVector)
         {
             Complex numerateurComplex, denominatorComplex;
             Complex[] tab_tf = new Complex[frequencyVector.Length];
 
             for (int i = 0; i < frequencyVector.Length; i++)
             {
-                numerateurComplex = (Complex)0;
+                numerateurComplex = 0;
                 for (int j = 0; j < numerator.Length; j++)
                 {
                     Complex temp = new Complex(0, (frequencyVector[i]));
                     numerateurComplex = numerateurComplex + (Complex.Pow(Complex.Exp(temp), (numerator.Length - j - 1)) * numerator[j]);
                 }
 
-                denominatorComplex = (Complex)0;
+                denominatorComplex = 0;
                 for (int j = 0; j < denominator.Length; j++)
                 {
                     Complex temp = new Complex(0, (frequencyVector[i]));
@@ -891,7 +891,7 @@ namespace Numerics
             return ret;
         }
 
-        private double[] convertComplexArrayToDouble(Complex[] input)
+        private double[] convertComplexArrayToMagnitudes(Complex[] input)
         {
             double[] ret = new double[input.Length];
 
