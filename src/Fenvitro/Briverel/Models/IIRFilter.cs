@@ -448,9 +448,9 @@ namespace Fenvitro.Briverel.Models
                 case Type.FirstOrderAllPass: s[0].SetFirstOrderAllPass(f, fs); return;
             }
 
-            // Butterworth cascade: SetButterworthLowPassStage / SetButterworthHighPassStage design the low-pass /
-            // high-pass stage of the given order with its pole pair's Q, and an odd order adds
-            // the one-pole section.
+            // Butterworth cascade: SetButterworthLowPassStage / SetButterworthHighPassStage design
+            // the low-pass / high-pass stage of the given order with its pole pair's Q, and an odd
+            // order adds the one-pole section.
             int order = butterworthOrder(_type);
             bool highPass = (_type >= Type.ButterworthHighPass6 && _type <= Type.ButterworthHighPass48) || (_type >= Type.LinkwitzRileyHighPass12 && _type <= Type.LinkwitzRileyHighPass48);
             int k = 0;

@@ -359,7 +359,7 @@ namespace Fenvitro.Briverel.StreamService
         }
 
         /// <summary>
-        /// This function corrects the sampples after converting
+        /// This function corrects the sampples after converting.
         /// The tiny offsets keep the filters fed with silence out of denormal numbers.
         /// </summary>
         private void antiDenormalCorrection(double[] buff)
